@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+using System.Windows;
+
+using Common.com;
+
+namespace Cloud.ViewModes
+{
+}

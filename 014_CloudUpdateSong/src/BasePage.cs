@@ -1,0 +1,10 @@
+namespace Cloud.UpdateSong
+{
+    public class BasePage
+    {
+        public string msg()
+        {
+            return "error";
+        }
+    }
+}
