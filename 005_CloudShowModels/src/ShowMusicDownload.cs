@@ -1,10 +1,7 @@
 using System;
 using Common.com;
 using Cloud.ShowModels;
-using CommUtil;
-using Common.bshowconfig.musics;
 using System.Windows;
-using Common.cconfig.util;
 
 namespace Cloud.ShowModels
 {

@@ -1,0 +1,11 @@
+namespace Common
+{
+    public static class Contants
+    {
+        public enum DBType
+        {
+            SQLSERVER = 1,
+            MYSQL = 2
+        }
+    }
+}
