@@ -1,6 +1,5 @@
 using Microsoft.Win32;
-using nginx;
-using Nginx;
+using Common.com;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -74,7 +73,7 @@ namespace Cloud.Nginx
             }
             try
             {
-                Register rg = new Register(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\CloudMusic\", RegDomain.LocalMachine);
+                Register rg = new Register(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\CloudMusic\", Common.com.RegDomain.LocalMachine);
                 string m_SettingPath = "";
                 // Prefers setting.db in the folder from the uninstall registry entry. Otherwise it
                 // uses setting.db beside the executable.

@@ -238,9 +238,9 @@ namespace Cloud.Nginx
             {
                 Console.WriteLine(String.Format(SrvMain.strGMTDateTime() + " ERROR ID=[{0}]: {1} Request for file :\"{2}\" But NOT found", RequestID, sockSendData.RemoteEndPoint.ToString(), filename));
 
-                if (File.Exists(aSrvInfo.wwwroot + aSrvInfo.nopage) == true)
+                if (File.Exists(Path.Combine(aSrvInfo.wwwroot, aSrvInfo.nopage)) == true)
                 {
-                    fs = new FileStream(aSrvInfo.wwwroot + aSrvInfo.nopage, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    fs = new FileStream(Path.Combine(aSrvInfo.wwwroot, aSrvInfo.nopage), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 }
 
                 filename = aSrvInfo.nopage;
@@ -259,9 +259,9 @@ namespace Cloud.Nginx
             {
 
                 Console.WriteLine(String.Format(SrvMain.strGMTDateTime() + " ERROR ID=[{0}]: {1} send a WRONG request :\"{2}\" ", RequestID, sockSendData.RemoteEndPoint.ToString(), filename));
-                if (File.Exists(aSrvInfo.wwwroot + aSrvInfo.wrongrequestpage) == true)
+                if (File.Exists(Path.Combine(aSrvInfo.wwwroot, aSrvInfo.wrongrequestpage)) == true)
                 {
-                    fs = new FileStream(aSrvInfo.wwwroot + aSrvInfo.wrongrequestpage, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    fs = new FileStream(Path.Combine(aSrvInfo.wwwroot, aSrvInfo.wrongrequestpage), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 }
 
                 filename = aSrvInfo.wrongrequestpage;
@@ -362,7 +362,7 @@ namespace Cloud.Nginx
                 }
                 else
                 {
-                    sendContent(PreProcessAndSendHeader(aSrvInfo.wrongrequestpage, 0, 0), 0, 0);
+                    sendContent(PreProcessAndSendHeader("/" + aSrvInfo.wrongrequestpage, 0, 0), 0, 0);
                     Console.WriteLine(SrvMain.strGMTDateTime() + " WARNING ID=[{0}]: {1} send a WRONG request :\"{2}\" ", RequestID, sockSendData.RemoteEndPoint.ToString(), requestHeadline[1]);
                 }
 

@@ -1,4 +1,3 @@
-using Nginx;
 using System;
 
 namespace Cloud.Nginx
