@@ -4,11 +4,6 @@ using Common.com;
 
 namespace Cloud.ViewModes
 {
-    /// <summary>
-    /// Like EventHandler, but with a typed sender.
-    /// </summary>
-    public delegate void Asynandler<T>(T sender, EventArgs e);
-
     public delegate void Asynandler<T, T1>(T sender, T1 output);
 
     public delegate void ParsedMusicHander(object sender, Cloud.ShowModels.KaraokImportMedia e);

@@ -9,11 +9,8 @@ using Common.db;
 
 using Cloud.DataAccess;
 using Cloud.ShowModels;
-using Cloud.CloudCtrl;
 using Cloud.FileTransmit.DownManage;
 using Cloud.FileTransmit;
-using Cloud.FileTransmit.UploadManage;
-using Cloud.FileTransmit.TransModels;
 using System.IO.Compression;
 
 namespace Cloud.ViewModes
@@ -124,9 +121,9 @@ namespace Cloud.ViewModes
             get
             {
                 // A missing setting or a page size of zero or less falls back to 20.
-                if (CloudCtrl.ClientSettingHelper.Setting != null && CloudCtrl.ClientSettingHelper.Setting.PageSize > 0)
+                if (ClientSettingHelper.Setting != null && ClientSettingHelper.Setting.PageSize > 0)
                 {
-                    return CloudCtrl.ClientSettingHelper.Setting.PageSize;
+                    return ClientSettingHelper.Setting.PageSize;
                 }
 
                 return 20;

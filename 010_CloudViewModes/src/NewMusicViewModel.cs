@@ -4,7 +4,6 @@ using Cloud.FileTransmit.DownManage;
 using Cloud.FileTransmit.UpLoad;
 using Cloud.Foundations;
 using Cloud.ShowModels;
-using Cloud.Interface;
 using Common.com;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Cloud.Foundations;
 using Cloud.ShowModels;
 using Cloud.CustomerControl;
 using Common.com;
-using FileTransmit.DownCenter;
 using Cloud.FileTransmit.DownManage;
 using Cloud.DataAccess;
 using Cloud.ViewModes.Client;

@@ -500,7 +500,7 @@ namespace Cloud.ViewModes
             try
             {
                 // musicCount is filled by the call and stored in PageCount, but only on page 1.
-                Ls = _musicAccess.GetThunderMusicList(PageIndex, PageSize, ClientSettingHelper.Setting.DepotType, ClientSettingHelper.Setting.IsNormal, ref musicCount);
+                Ls = _musicAccess.GetThunderMusicList(PageIndex, PageSize, ClientSettingHelper.Setting.DepotType, ClientSettingHelper.Setting.IsNormal, out musicCount);
                 if (PageIndex == 1)
                 {
                     PageCount = musicCount;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Markup;
-using Cloud.CustomerModel;
 
 using Cloud.ViewModes.Client;
 using Cloud.FileTransmit.DownManage;

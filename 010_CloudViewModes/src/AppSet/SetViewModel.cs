@@ -420,13 +420,13 @@ namespace Cloud.ViewModes.AppSet
         private void ReadSet()
         {
             // Loads the local settings file with opendogmysql 0.
-            ClientSettingHelper.ReadSetting(opendogmysql: 0);
+            ClientSettingHelper.ReadSetting(0);
             if (ClientSettingHelper.Setting != null)
             {
                 // Setting is only replaced when the helper produced a setting. Otherwise the
                 // values already held are kept.
                 Setting = ClientSettingHelper.Setting;
-                ClientSettingHelper.ReadSetting(opendogmysql: 0);
+                ClientSettingHelper.ReadSetting(0);
             }
             STBName = Setting.STBName;
            
@@ -812,7 +812,7 @@ namespace Cloud.ViewModes.AppSet
             ClientSettingHelper.Setting = Setting;
             try
             {
-                ClientSettingHelper.SaveSetting();
+                ClientSettingHelper.SaveSetting(true);
             }catch
             {
                 ShowMessageBox(null, new MessageBoxArgs("本地数据库连接失败！", "同步失败"));

@@ -6,12 +6,8 @@ using System.IO;
 
 using Common;
 
-using Cloud.Common;
 using System.Diagnostics;
 using Common.com;
-using Cloud.CloudEntity;
-using Cloud.WebDataAccess;
-using Common.Code;
 using Cloud.DataAccess;
 using System.Data;
 using System.Windows.Forms;
@@ -19,10 +15,7 @@ using System.ServiceProcess;
 
 using System.ServiceModel;
 using Cloud.Foundations;
-using Cloud.Common.WebAccess;
-using Cloud.WebInterface;
 
-using KTV;
 using System.Threading;
 
 namespace Cloud.ViewModes.Client
@@ -231,7 +224,7 @@ namespace Cloud.ViewModes.Client
                 try
                 {
                     // Passes "0" when the IsNormal setting is true, otherwise "1".
-                    dt = _acs.karaok_GetLocalMusicShowTheme(Cloud.Common.ClientSettingHelper.Setting.IsNormal ? "0" : "1");
+                    dt = _acs.karaok_GetLocalMusicShowTheme(ClientSettingHelper.Setting.IsNormal ? "0" : "1");
                     if (dt != null)
                     {
                         foreach (DataRow row in dt.Rows)

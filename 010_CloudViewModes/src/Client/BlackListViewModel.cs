@@ -8,15 +8,12 @@ using System.Windows;
 using System.Windows.Input;
 using Cloud.CustomerControl;
 using Cloud.DataAccess;
-using Cloud.Entities;
 using Cloud.Foundations;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Common.com;
 using System.Windows.Forms;
 using System.IO;
-using Cloud.ShowModels.Result;
-using Cloud.Protocol;
 using Common;
 
 namespace Cloud.ViewModes.Client

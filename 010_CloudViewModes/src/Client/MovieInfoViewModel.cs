@@ -831,7 +831,7 @@ namespace Cloud.ViewModes.Client
             try
             {
                 string zhengian = string.Empty, pianhua = string.Empty;
-                _movieAccess.ShowMovieInfo(MovieID, ref zhengian, ref pianhua);
+                _movieAccess.ShowMovieInfo(MovieID, out zhengian, out pianhua);
                 return MovieListBool(zhengian, pianhua, MovieID);
             }
             catch (Exception ex)

@@ -291,7 +291,7 @@ namespace Cloud.ViewModes.Client
         private void RefMovieState(object obj)
         {
             int count = 0;
-            _downmovielist = _movieaccess.GetMovieList_sql(0, 1, Global.Instance.StoreId, ref count).ToList();
+            _downmovielist = _movieaccess.GetMovieList_sql(0, 1, Global.Instance.StoreId, out count).ToList();
             foreach (var movie in _downmovielist)
             {
                 // State 2 means MovieListBool is false. State 1 means it is true and

@@ -8,9 +8,6 @@ using Cloud.ShowModels;
 using Common.com;
 using System.Collections.Generic;
 
-using CUtil=CommUtil.Util;
-using RegAccess=CommUtil.RegAccess;
-using UACUtil=CommUtil.UACUtil;
 using Cloud.FileTransmit.DownManage;
 using System.Windows.Forms;
 

@@ -2,7 +2,6 @@ using System;
 using Cloud.DataAccess;
 using Cloud.ViewModes.AppSet;
 using Cloud.ShowModels;
-using Cloud.ViewModes.ClientService;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
@@ -325,7 +324,7 @@ namespace Cloud.ViewModes.ViewService
                 Common.com.ClassLoger.Info("CloudIISServices", new string[] { "PushMusicRecord", "获取表结构失败" });
                 return false;
             }
-            int storeid = Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType;
+            int storeid = ClientSettingHelper.Setting.DepotType;
             int type = (new OpenAccess().SupportDownMp3(dogname)) == 0 ? 7 : 12;
             string music_fileurl = _musicaccess.GetAllMusicFile(storeid, type);
             Common.com.ClassLoger.DEBUG("CloudIISServices", new string[] { "PushMusicRecord", "获取歌曲链接，进行数据解析", music_fileurl });
@@ -626,7 +625,7 @@ namespace Cloud.ViewModes.ViewService
                 return false;
             }
             var list = _musicaccess.GetMusicInfo(MusicNo,
-                Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType,
+                ClientSettingHelper.Setting.DepotType,
                 Global.Instance.StoreId, Global.Instance.UID);
             if (list != null && list.Count > 0)
             {
@@ -742,7 +741,7 @@ namespace Cloud.ViewModes.ViewService
                     _musicaccess.ImportMediaTruncate("ImportMedias");
                     if (importdt != null && importdt.Rows.Count > 0)
                     {
-                        _localaccess.Karaok_Import(importdt, listField, ref count, ref summary, ref summary1);
+                        _localaccess.Karaok_Import(importdt, listField, out count, out summary, out summary1);
                     }
                 }
                 else if (File.Exists(cloud_pi_path))
@@ -791,7 +790,7 @@ namespace Cloud.ViewModes.ViewService
         /// <summary>
         /// 获取KaraokImportMedia
         /// </summary>
-        private KaraokImportMedia GetImportMedia(Json.Music _music)
+        private KaraokImportMedia GetImportMedia(Cloud.ShowModels.Json.Music _music)
         {
             KaraokImportMedia _media = new KaraokImportMedia();
             _media.Music_No = Common.com.ValidHelper.ToStr(_music.Music_No);
@@ -830,7 +829,7 @@ namespace Cloud.ViewModes.ViewService
             if (_music.Music_SingerID != 0)
             {
                 SingerAccess singeraccess = new SingerAccess();
-                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerID), Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType);
+                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerID), ClientSettingHelper.Setting.DepotType);
                 if (singerlist != null && singerlist.Count > 0)
                 {
                     _media.SType1 = singerlist[0].Singer_TypeName;
@@ -844,7 +843,7 @@ namespace Cloud.ViewModes.ViewService
             if (_music.Music_SingerTowID != 0)
             {
                 SingerAccess singeraccess = new SingerAccess();
-                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerTowID), Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType);
+                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerTowID), ClientSettingHelper.Setting.DepotType);
                 if (singerlist != null && singerlist.Count > 0)
                 {
                     _media.SType2 = singerlist[0].Singer_TypeName;
@@ -858,7 +857,7 @@ namespace Cloud.ViewModes.ViewService
             if (_music.Music_SingerThreeID != 0)
             {
                 SingerAccess singeraccess = new SingerAccess();
-                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerThreeID), Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType);
+                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerThreeID), ClientSettingHelper.Setting.DepotType);
                 if (singerlist != null && singerlist.Count > 0)
                 {
                     _media.SType3 = singerlist[0].Singer_TypeName;
@@ -872,7 +871,7 @@ namespace Cloud.ViewModes.ViewService
             if (_music.Music_SingerFourID != 0)
             {
                 SingerAccess singeraccess = new SingerAccess();
-                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerFourID), Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType);
+                var singerlist = singeraccess.GetSingerInfoById(Common.com.ValidHelper.ToStr(_music.Music_SingerFourID), ClientSettingHelper.Setting.DepotType);
                 if (singerlist != null && singerlist.Count > 0)
                 {
                     _media.SType4 = singerlist[0].Singer_TypeName;
@@ -1094,7 +1093,7 @@ namespace Cloud.ViewModes.ViewService
         {
             try
             {
-                int storeid = Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType;
+                int storeid = ClientSettingHelper.Setting.DepotType;
                 string music_fileurl = "";
                 music_fileurl = _musicaccess.GetAllMusicFile(storeid, 3);
                 Common.com.ClassLoger.Info("CloudIISServices", "获取歌星链接，进行数据解析", music_fileurl);
@@ -1149,7 +1148,7 @@ namespace Cloud.ViewModes.ViewService
         {
             try
             {
-                int storeid = Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType;
+                int storeid = ClientSettingHelper.Setting.DepotType;
                 string music_fileurl = _musicaccess.GetAllMusicFile(storeid, 4);
                 Common.com.ClassLoger.Info("CloudIISServices", "获取Media_meta链接，进行数据解析", music_fileurl);
                 // No address means there is nothing to fetch for this depot.
@@ -1232,7 +1231,7 @@ namespace Cloud.ViewModes.ViewService
         public List<string> GetDelMusicList()
         {
             string path_local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "library", "MediaDelList.txt");
-            int storeid = Cloud.ViewModes.ClientService.ClientSettingHelper.Setting.DepotType;
+            int storeid = ClientSettingHelper.Setting.DepotType;
             string[] result = null;
             {
                 path_local = _musicaccess.GetAllMusicFile(storeid, 5);

@@ -128,7 +128,7 @@ namespace Cloud.ViewModes.ViewService
                 bool IsAutoPath = ClientSettingHelper.Setting.IsAutoPath;//是否自动路径
                 int invalidnum = 0, mainGroupId = 0;
                 if (ClientSettingHelper.Setting.ServerModel == "主组") mainGroupId = 1;
-                Dictionary<int, List<FileServer>> l_group = this._dlaccess.GetFileServer(ref invalidnum, mainGroupId);
+                Dictionary<int, List<FileServer>> l_group = this._dlaccess.GetFileServer(out invalidnum, mainGroupId);
                 if (l_group != null && l_group.Count > 0)
                 {
                     long usedlimitvalue = 10 * 1024 * 1024 * 1024L;

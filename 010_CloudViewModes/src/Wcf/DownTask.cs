@@ -7,20 +7,11 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Windows;
 using System.Windows.Threading;
-using Cloud.CustomerModel;
 using Cloud.DataAccess;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
-using Common.Utility;
-using Microsoft.Data.Extensions;
-using Cloud.DAO;
-using Cloud.Lucene;
 using Cloud.ViewModes.Client;
-using PlayControl;
-using Cloud.FileTransmit.Transmit;
 using Common.com;
-using Common.Utility.File;
-using Cloud.ShowModels.CloudModel;
 using System.Threading;
 
 
