@@ -694,7 +694,7 @@ namespace Cloud.ViewModes
             if (Global.Instance.UID <= 0 || this.SelectedItem == null || SelectedItem.Operation == "2") { return; }
             if (_musicAccess.GetDownFileNumber() >= 100) { ShowMessageBox(this, new MessageBoxArgs("已超出最大下载任务，请您耐心等待云端下载完毕后再继续添加！", "提示", CustomBoxButtons.OK, CustomBoxIcon.Error)); return; }
 
-            if (SelectedItem.Operation == "3" && CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OKCancel, CustomBoxIcon.Error, ManageHelper.MainWindow) != MessageBoxResult.OK)
+            if (SelectedItem.Operation == "3" && CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OKCancel, CustomBoxIcon.Error, (Window)ManageHelper.MainWindow) != MessageBoxResult.OK)
             {
                 isdown = false;
             }

@@ -222,6 +222,6 @@ namespace Cloud.ViewModes
             }
         }
 
-        public static Window MainWindow { get; set; }
+        public static object MainWindow { get; set; }
     }
 }

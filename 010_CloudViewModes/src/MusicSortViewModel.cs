@@ -459,7 +459,7 @@ namespace Cloud.ViewModes
             {
                 // Only an OK result continues; any other answer leaves the track untouched.
                 if (CustomerControl.CustomBox.Show("您下载过该歌曲,您确认要重复下载？",
-                    "提示", CustomBoxButtons.YesNo, CustomBoxIcon.Warn, ManageHelper.MainWindow)
+                    "提示", CustomBoxButtons.YesNo, CustomBoxIcon.Warn, (Window)ManageHelper.MainWindow)
                     != System.Windows.MessageBoxResult.OK)
                 {
                     flag = false;

@@ -526,7 +526,7 @@ namespace Cloud.ViewModes
                 ShowMessageBox(this, new MessageBoxArgs("已超出最大下载任务，请您耐心等待云端下载完毕后再继续添加！", "提示", CustomBoxButtons.Ok, CustomBoxIcon.Info));
                 return;
             }
-            if (SelectedItem.Operation == "3" && CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OkCancel, CustomBoxIcon.Info, ManageHelper.MainWindow) != MessageBoxResult.OK)
+            if (SelectedItem.Operation == "3" && CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OkCancel, CustomBoxIcon.Info, (Window)ManageHelper.MainWindow) != MessageBoxResult.OK)
             {
                 IsDown = false;
             }

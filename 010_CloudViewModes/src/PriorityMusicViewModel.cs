@@ -489,7 +489,7 @@ namespace Cloud.ViewModes
             // unchanged.
             if (SelectedItem.Operation == "3")
             {
-                if (CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OkCancel, CustomBoxIcon.Warning, ManageHelper.MainWindow) != MessageBoxResult.OK)
+                if (CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OkCancel, CustomBoxIcon.Warning, (Window)ManageHelper.MainWindow) != MessageBoxResult.OK)
                 {
                     isdown = false;
                 }

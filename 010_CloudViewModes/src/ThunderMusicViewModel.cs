@@ -644,7 +644,7 @@ namespace Cloud.ViewModes
             // A song marked "3" asks before downloading again. Cancelling ends here.
             if (SelectedItem.Operation == "3" || SelectedItem.Operation == "2")
             {
-                if (CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OKCancel, CustomBoxIcon.Warning, ManageHelper.MainWindow) != MessageBoxResult.OK)
+                if (CustomBox.Show("您下载过该歌曲,您确认要重复下载？", "提示", CustomBoxButtons.OKCancel, CustomBoxIcon.Warning, (Window)ManageHelper.MainWindow) != MessageBoxResult.OK)
                 {
                     flag = false;
                 }

@@ -710,7 +710,7 @@ namespace Cloud.ViewModes.Client
             if (BlackType == 2)
             {
                 if (CustomBox.Show("歌星对应的歌曲将全部加入黑名单是否添加", "提示",
-                    CustomBoxButtons.OKCancel, CustomBoxIcon.Exclamation, ManageHelper.MainWindow) != MessageBoxResult.OK)
+                    CustomBoxButtons.OKCancel, CustomBoxIcon.Exclamation, (Window)ManageHelper.MainWindow) != MessageBoxResult.OK)
                     return;
             }
             IsLoading = Visibility.Visible;

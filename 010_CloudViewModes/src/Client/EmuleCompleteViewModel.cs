@@ -137,7 +137,7 @@ namespace Cloud.ViewModes.Client
                     break;
                 }
             }
-            if (isexist && CompleteList.Count > 0 && CustomBox.Show("确定要删除选中的歌曲吗？", "提示", Foundations.CustomBoxButtons.OKAndCancel, Foundations.CustomBoxIcon.Warning, ManageHelper.MainWindow) == MessageBoxResult.Cancel)
+            if (isexist && CompleteList.Count > 0 && CustomBox.Show("确定要删除选中的歌曲吗？", "提示", Foundations.CustomBoxButtons.OKAndCancel, Foundations.CustomBoxIcon.Warning, (Window)ManageHelper.MainWindow) == MessageBoxResult.Cancel)
             {
                 return;
             }

@@ -34,7 +34,7 @@ namespace Cloud.ViewModes.Wcf
         /// </summary>
         /// <param name="no"></param>
         /// <returns></returns>
-        [WebInvoke(Method = "GET", UriTemplate = "enginedown?no={no}&OpType={OpType}&MovieType={MovieType}&FileType={FileType}", ResponseFormat = WebMessageFormat.Json)]
+        [WebInvoke(Method = "GET", UriTemplate = "enginedown?no={no}&Optype={OpType}&MovieType={MovieType}&FileType={FileType}", ResponseFormat = WebMessageFormat.Json)]
         [OperationContract]
         JsonT<int> enginedown(string no, string OpType, string MovieType, string FileType);
 
@@ -52,7 +52,7 @@ namespace Cloud.ViewModes.Wcf
         /// </summary>
         /// <param name="stream"></param>
         /// <returns></returns>
-        [WebInvoke(Method = "POST", UriTemplate = "musicdownlist", ResponseFormat = WebMessageFormat.Json)]
+        [WebInvoke(Method = "POST", UriTemplate = "MusicDownList", ResponseFormat = WebMessageFormat.Json)]
         [OperationContract]
         JsonT<int> MusicDownList(Stream stream);
 
@@ -70,7 +70,7 @@ namespace Cloud.ViewModes.Wcf
         /// </summary>
         /// <param name="beginDown"></param>
         /// <returns></returns>
-        [WebInvoke(Method = "GET", UriTemplate = "PushEnginestatus?beginDown={beginDown}", ResponseFormat = WebMessageFormat.Json)]
+        [WebInvoke(Method = "GET", UriTemplate = "PushEngineStatus?BeginDown={beginDown}", ResponseFormat = WebMessageFormat.Json)]
         [OperationContract]
         JsonT<int> PushEnginestatus(int beginDown);
 
@@ -87,7 +87,7 @@ namespace Cloud.ViewModes.Wcf
         /// </summary>
         /// <param name="musicno"></param>
         /// <returns></returns>
-        [WebInvoke(Method = "GET", UriTemplate = "CommonDelete?musicno={musicno}", ResponseFormat = WebMessageFormat.Json)]
+        [WebInvoke(Method = "GET", UriTemplate = "CommonDelete?MusicNo={musicno}", ResponseFormat = WebMessageFormat.Json)]
         [OperationContract]
         JsonT<int> DeleteMusicList(int musicno);
 
