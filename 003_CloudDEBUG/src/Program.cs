@@ -61,7 +61,8 @@ namespace Cloud.DEBUG
                 return;
             }
             //设置控制台关闭时停止debug打印
-            SetConsoleCtrlHandler(cancelHandler, true);
+            try { SetConsoleCtrlHandler(cancelHandler, true); }
+            catch (Exception) { } // 没有控制台关闭事件的平台 (如 Mono) 上照常运行
 
             Console.WriteLine("正在打印 cloudclient debug服务 信息");            
             // 0 starts debug output; Stop sends 1 to end it.
