@@ -462,7 +462,7 @@ namespace Cloud.DataAccess
             }
             else
             {
-                strsql = @"select * from ( select *,row_number() over (order by id desc) as number from movie ) t where t.number between @b and @e;select count(*) from movie end";
+                strsql = @"select * from ( select *,row_number() over (order by id desc) as number from movie ) t where t.number between @b and @e;select count(*) from movie";
                 if (size == 0)
                 {
                     strsql = @"select *  from movie order by id desc;select count(*) from movie ";

@@ -1447,9 +1447,9 @@ UPDATE Cloud_MusicInfo SET Music_Operation=3 where Music_No=@musicId;delete from
                             DataBaseCommon.Int.ExecuteSql(sql, p);
                             if (savetype == 2)
                             {
-                                string sql2 = @"update Cloud_DownLoad set addtime=getdate(),music_no=@musicno where Music_Id=@musicId;
+                                string sql2 = @"update Cloud_DownLoad set addtime=now(),music_no=@musicno where Music_Id=@musicId;
 delete from Cloud_MusicVerison where music_no=@musicId;
-insert into Cloud_MusicVerison (music_no,Music_Version,Music_VersionDate) values (@musicId,@version,getdate());
+insert into Cloud_MusicVerison (music_no,Music_Version,Music_VersionDate) values (@musicId,@version,now());
 UPDATE Cloud_MusicInfo SET Music_Operation=2 where Music_No=@musicId;delete from Cloud_ServerImport where Import_MId=@musicId;";
                                 DataBaseCommon.Int.ExecuteSql(sql2, p);
                             }

@@ -434,7 +434,7 @@ namespace Cloud.DataAccess.local
             }
             else
             {
-                sql = "delete from Cloud_MoveLog where mid=@mid; update Cloud_CanMove set filepath=@filepath,savepath=@savepath,order=@order,groupid=@groupid where no=@no and state=0;";
+                sql = "delete from Cloud_MoveLog where mid=@mid; update Cloud_CanMove set filepath=@filepath,savepath=@savepath,`order`=@order,groupid=@groupid where no=@no and state=0;";
                 MySql.Data.MySqlClient.MySqlParameter[] param ={
                                                    new MySql.Data.MySqlClient.MySqlParameter("@mid",m.mediaid),  
                                                    new MySql.Data.MySqlClient.MySqlParameter("@filepath",m.filepath),   

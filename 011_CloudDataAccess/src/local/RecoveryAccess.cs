@@ -169,7 +169,7 @@ namespace Cloud.DataAccess.local
             }
             else
             {
-                sql = "select COUNT (1) from cloud_alllose where mediafile_no=@no  and mediafile_state=0";
+                sql = "select COUNT(1) from cloud_alllose where mediafile_no=@no  and mediafile_state=0";
                 MySqlParameter[] msqlps = new MySqlParameter[] { new MySqlParameter("@no", no), new MySqlParameter("@filename", filename), new MySqlParameter("@groupid", groupid) };
                 if (!DataBaseCommon.Int.Exists(sql, msqlps))
                 {
