@@ -25,7 +25,7 @@ namespace Common.com
 
         public static Dictionary<string, object> DeserializeObject(this string json)
         {
-            return Create().Deserialize<Dictionary<string, object>>(json);
+            return (Dictionary<string, object>)Create().DeserializeObject(json); // 数组为 object[] (调用方按 object[] 取)
         }
     }
 }
