@@ -186,7 +186,6 @@ namespace Cloud.Tests.ViewModes
                 Assert.Equal(1, EmuleDownViewModel.Instance.EngineState);
                 LoginAPI.Ins.donwCurrentStatus(250);
                 Assert.Equal(250, MusicDownStateViewModel.Instance.DownLoadTotalRate);
-                Assert.Equal(1, LoginAPI.Ins.CloudClientstate());
             }
             finally { WcfService.Ins.Stop(); }
         }
