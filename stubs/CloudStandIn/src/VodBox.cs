@@ -18,9 +18,9 @@ namespace Cloud.StandIn
         {
             var db = (Dictionary<string, object>)C.Settings["db"];
             var ini = new IniFile("C:\\thunder\\thunder.ini");
-            return string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog=karaok;CharSet=utf8;port=3306",
+            return string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog=karaok;CharSet=utf8;port={3};commandinterceptors=Cloud.StandIn.CollationFix,CloudStandIn",
                 ini.ReadString("MainServer", "DataBaseServerIp", db["host"].ToStr()), ini.ReadString("MainServer", "UserName", db["user"].ToStr()),
-                ini.ReadString("MainServer", "Password", db["pwd"].ToStr()));
+                ini.ReadString("MainServer", "Password", db["pwd"].ToStr()), db["port"].TryToInt(3306));
         }
 
         void RegisterVod()
@@ -152,6 +152,24 @@ namespace Cloud.StandIn
                 if (AddMedia(c, m) > 0) added++; else same++;
             }
             return new Dictionary<string, object> { { "code", 1 }, { "added", added }, { "same", same } };
+        }
+    }
+}
+
+namespace Cloud.StandIn
+{
+    /// <summary>
+    /// MySql.Data 6.9 读 SHOW COLLATION 时不接受 MariaDB 10.10 起 Id 为 NULL 的 uca1400 排序规则, 也不认字符集名 utf8mb3:
+    /// 只取 Id 非空的行, utf8mb3 报作 utf8 (连接串 commandinterceptors 指向此类)
+    /// </summary>
+    public class CollationFix : BaseCommandInterceptor
+    {
+        public override bool ExecuteReader(string sql, System.Data.CommandBehavior behavior, ref MySqlDataReader returnValue)
+        {
+            if (!string.Equals(sql.Trim(), "SHOW COLLATION", StringComparison.OrdinalIgnoreCase)) return false;
+            returnValue = new MySqlCommand("select COLLATION_NAME as Collation, replace(CHARACTER_SET_NAME,'utf8mb3','utf8') as Charset, ID as Id " +
+                "from information_schema.COLLATIONS where ID is not null", ActiveConnection).ExecuteReader(behavior);
+            return true;
         }
     }
 }
