@@ -55,7 +55,7 @@ for p in standin stunnel; do
 done
 sleep 1
 
-cd "$run/app"
+cd "$root/bin"   # 此处有 stubs/db/start-mariadb.sh 写的 C:\thunder\thunder.ini
 nohup mono "$run/app/CloudStandIn.exe" --data "$here/data" --state "$run" --ports 80,8888 >"$run/standin.log" 2>&1 &
 echo $! >"$run/standin.pid"
 

@@ -8,9 +8,9 @@ using MySql.Data.MySqlClient;
 namespace Cloud.StandIn
 {
     /// <summary>
-    /// Linux 点播盒 API (端口 8888) 的替身: 歌星/歌曲写入本机 MariaDB karaok 库的 actors / medias / mediafiles, 按 Media_ID 删除.
+    /// Linux 点播盒 API (端口 8888) 的替身: 歌星/歌曲写入本机 MariaDB karaok 库 (stubs/db) 的 actors / medias / mediafiles, 按 Media_ID 删除.
     /// 数据库按 Common.db.Thunder 的方式取: 工作目录下 C:\thunder\thunder.ini [MainServer], 缺省取 settings.json 的 db.
-    /// 只写表中实有的列 (SHOW COLUMNS).
+    /// 只写表中实有的列 (SHOW COLUMNS). 歌曲文件编号为歌曲编号加 "00", 经 Media_Manage_ID 关联; Media_IsReserved4 为组.
     /// </summary>
     public partial class Server
     {
@@ -18,7 +18,7 @@ namespace Cloud.StandIn
         {
             var db = (Dictionary<string, object>)C.Settings["db"];
             var ini = new IniFile("C:\\thunder\\thunder.ini");
-            return string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog=karaok;CharSet=utf8;port={3};commandinterceptors=Cloud.StandIn.CollationFix,CloudStandIn",
+            return string.Format("Data Source={0};User ID={1};Password={2};Initial Catalog=karaok;CharSet=utf8;port={3}",
                 ini.ReadString("MainServer", "DataBaseServerIp", db["host"].ToStr()), ini.ReadString("MainServer", "UserName", db["user"].ToStr()),
                 ini.ReadString("MainServer", "Password", db["pwd"].ToStr()), db["port"].TryToInt(3306));
         }
@@ -34,7 +34,7 @@ namespace Cloud.StandIn
             On("/medias/delete", r => Db(c =>
             {
                 var p = new MySqlParameter("@id", r.I("Media_ID"));
-                Exec(c, "delete from mediafiles where MediaFile_SerialNo in (select Media_SerialNo from medias where Media_ID=@id)", p);
+                Exec(c, "delete from mediafiles where MediaFile_MediaManage_ID in (select Media_Manage_ID from medias where Media_ID=@id)", p);
                 return new Dictionary<string, object> { { "code", 1 }, { "count", Exec(c, "delete from medias where Media_ID=@id", p) } };
             }));
             On("/sql/cloud_batch_add", r => Db(c => BatchAdd(c, Path.Combine("/tmp", Path.GetFileName(r.Q("filename"))))));
@@ -100,12 +100,13 @@ namespace Cloud.StandIn
                 { "Actor_JianPin", a["actor_jianpin"].ToStr() }, { "Actor_PinYin", a["actor_pinyin"].ToStr() }, { "Actor_PictureFilePath", "" } });
         }
 
-        /// <summary>歌曲按编号去重 (已有返回 0); medias 一行, mediafiles 一行 (组 groupid 的文件服务器)</summary>
+        /// <summary>歌曲按编号去重 (已有返回 0); medias 一行, mediafiles 一行 (组 groupid 的主文件服务器)</summary>
         static long AddMedia(MySqlConnection c, Dictionary<string, object> m)
         {
             string no = m["serialno"].ToStr();
             if (Scalar(c, "select count(*) from medias where Media_SerialNo=@no", new MySqlParameter("@no", no)).TryToInt() > 0) return 0;
             Func<string, object> f = k => m.ContainsKey(k) ? m[k].ToStr() : "";
+            int manage = Scalar(c, "select ifnull(max(Media_Manage_ID),0)+1 from medias").TryToInt(1);
             long id = Insert(c, "medias", new Dictionary<string, object>
             {
                 { "Media_SerialNo", no }, { "Media_Name", f("iname") }, { "Media_Language", f("lname") }, { "Media_Type1", f("type1") }, { "Media_Type2", f("type2") },
@@ -113,11 +114,11 @@ namespace Cloud.StandIn
                 { "Media_Actor3", f("sname3") }, { "Media_Actor4", f("sname4") }, { "Media_Volume", f("volume").TryToInt() }, { "Media_Stroke", f("stroke") },
                 { "Media_Bihua", f("bihua").TryToInt() }, { "Media_ZTrack", f("ztrack") }, { "Media_YTrack", f("ytrack") }, { "Media_IsNew", f("isnew").TryToInt() },
                 { "Media_LanguageType", f("ltype").TryToInt() }, { "Media_VideoFormat", f("videoformat") }, { "Media_AudioFormat", f("audioformat") },
-                { "Media_VideoType", f("videotype").TryToInt() }, { "Media_Lyric", f("lyric") }, { "Media_Manage_ID", 0 }, { "Media_IsKaraok", 1 }, { "Media_IsReserved4", 0 }
+                { "Media_VideoType", f("videotype").TryToInt() }, { "Media_Lyric", f("lyric") }, { "Media_Manage_ID", manage }, { "Media_IsKaraok", 1 }, { "Media_IsReserved4", f("groupid").TryToInt(1) }
             });
             object server = Scalar(c, "select FileServer_ID from fileservers where FileServer_Group_ID=@g order by FileServer_IsMainGroup desc, FileServer_ID limit 1",
                 new MySqlParameter("@g", f("groupid").TryToInt(1)));
-            Insert(c, "mediafiles", new Dictionary<string, object> { { "MediaFile_Name", f("filename") }, { "MediaFile_SerialNo", no }, { "MediaFile_MediaManage_ID", 0 },
+            Insert(c, "mediafiles", new Dictionary<string, object> { { "MediaFile_Name", f("filename") }, { "MediaFile_SerialNo", no + "00" }, { "MediaFile_MediaManage_ID", manage },
                 { "MediaFile_ServerID", server.TryToInt(1) }, { "MediaFile_RegisterTime", DateTime.Now } });
             return id;
         }
@@ -152,24 +153,6 @@ namespace Cloud.StandIn
                 if (AddMedia(c, m) > 0) added++; else same++;
             }
             return new Dictionary<string, object> { { "code", 1 }, { "added", added }, { "same", same } };
-        }
-    }
-}
-
-namespace Cloud.StandIn
-{
-    /// <summary>
-    /// MySql.Data 6.9 读 SHOW COLLATION 时不接受 MariaDB 10.10 起 Id 为 NULL 的 uca1400 排序规则, 也不认字符集名 utf8mb3:
-    /// 只取 Id 非空的行, utf8mb3 报作 utf8 (连接串 commandinterceptors 指向此类)
-    /// </summary>
-    public class CollationFix : BaseCommandInterceptor
-    {
-        public override bool ExecuteReader(string sql, System.Data.CommandBehavior behavior, ref MySqlDataReader returnValue)
-        {
-            if (!string.Equals(sql.Trim(), "SHOW COLLATION", StringComparison.OrdinalIgnoreCase)) return false;
-            returnValue = new MySqlCommand("select COLLATION_NAME as Collation, replace(CHARACTER_SET_NAME,'utf8mb3','utf8') as Charset, ID as Id " +
-                "from information_schema.COLLATIONS where ID is not null", ActiveConnection).ExecuteReader(behavior);
-            return true;
         }
     }
 }
