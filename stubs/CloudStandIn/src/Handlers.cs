@@ -79,6 +79,20 @@ namespace Cloud.StandIn
             });
             On(m + "getclientpushnumber", r => JT(C.Setting("pushnumber").TryToInt()));
             On(m + "control", r => JT(C.Settings["control"]));
+            // 推送: 某天 (date) 上线的歌曲作空记录; 其中优质歌曲推送下载; 门店 (storeid) 尚无下载记录的优质歌曲
+            On(m + "getpushmusiclist", r => JT(PushDay(r).Select(s => s.no.ToString()).ToList()));
+            On(m + "getpushdownmusicnolist", r => JT(PushDay(r).Where(s => s.great).Select(s => s.no.ToString()).ToList()));
+            On(m + "getpushdownmusiclist", r =>
+            {
+                lock (S)
+                    return JT(Valid(0).Where(s => s.great && !S.downloads.Any(d => d["no"].TryToInt() == s.no && d["storeid"].TryToInt() == r.I("storeid")))
+                        .Select(s => s.no.ToString()).ToList());
+            });
+            On("ktvinfocount.aspx/addcomputerinfo", r => JT(Change(() =>
+            {
+                S.logs.Add(new Dictionary<string, object> { { "kind", "computerinfo" }, { "body", r.Body }, { "time", DateTime.Now } });
+                return 1;
+            })));
 
             // ---- 生成的文本文件 (getansymusicfile / getallmusicfile / 排行 / 禁播) ----
             On("/files/ansymusic.txt", r => Lines(Valid(r.I("depot")).Where(s => r.I("mp3") > 0 || !IsMp3(s)).Select(s => string.Join("|", s.id, T(s, 0), T(s, 1), Plays(s),
@@ -198,6 +212,12 @@ namespace Cloud.StandIn
             })));
 
             RegisterVod();
+        }
+
+        IEnumerable<Song> PushDay(Req r)
+        {
+            string d = r.Q("date").Replace("-", "");
+            return Valid(r.I("depot")).Where(s => Date(s.versiondate).ToString("yyyyMMdd") == d);
         }
 
         static string B(bool b) { return b ? "1" : "0"; }
