@@ -56,7 +56,7 @@ done
 sleep 1
 
 cd "$root/bin"   # 此处有 stubs/db/start-mariadb.sh 写的 C:\thunder\thunder.ini
-nohup mono "$run/app/CloudStandIn.exe" --data "$here/data" --state "$run" --ports 80,8888 >"$run/standin.log" 2>&1 &
+setsid nohup mono "$run/app/CloudStandIn.exe" --data "$here/data" --state "$run" --ports 80,8888 </dev/null >"$run/standin.log" 2>&1 &
 echo $! >"$run/standin.pid"
 
 cat >"$run/stunnel.conf" <<EOF
@@ -67,7 +67,7 @@ accept = 443
 connect = 127.0.0.1:80
 cert = $run/tls/server.pem
 EOF
-stunnel4 "$run/stunnel.conf"
+stunnel4 "$run/stunnel.conf" </dev/null >/dev/null 2>&1
 
 for i in $(seq 1 60); do
     if curl -sf "http://service.cloud-api.example/MusicService.aspx?op=cloudextension" >/dev/null \
