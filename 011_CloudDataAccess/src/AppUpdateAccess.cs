@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.IO;
 using Cloud.ShowModels;
 using Common.com;

@@ -4,12 +4,10 @@ using System.IO;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Cloud.ShowModels;
-using DataBaseCommon;
 using Common.cache;
 using System.Web.Script.Serialization;
 using Common.com;
 using MySql.Data.MySqlClient;
-using System.Net;
 using System.Diagnostics;
 
 

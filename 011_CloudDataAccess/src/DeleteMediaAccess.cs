@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using DataBaseCommon;
 using Cloud.ShowModels;
 using System.Collections.ObjectModel;
 using System.Data.SqlClient;

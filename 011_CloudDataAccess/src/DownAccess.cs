@@ -5,7 +5,7 @@ using Common.com;
 using System.Data.SqlClient;
 using MySql.Data.MySqlClient;
 using Cloud.ShowModels;
-using DataBaseCommon;
+using static Cloud.DataAccess.DataBaseCommon;
 
 namespace Cloud.DataAccess
 {

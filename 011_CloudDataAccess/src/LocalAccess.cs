@@ -11,7 +11,6 @@ using MySql.Data.MySqlClient;
 using System.Collections.ObjectModel;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
-using CommUtil;
 
 namespace Cloud.DataAccess
 {

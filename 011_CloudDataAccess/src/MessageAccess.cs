@@ -4,7 +4,6 @@ using System.Text;
 using Common.com;
 using Cloud.ShowModels.Json;
 using Cloud.ShowModels;
-using System.Net;
 
 namespace Cloud.DataAccess
 {

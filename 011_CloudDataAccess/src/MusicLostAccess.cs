@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
-using System.Net;
 
 namespace Cloud.DataAccess
 {

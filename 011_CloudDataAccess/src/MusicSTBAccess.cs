@@ -3,7 +3,6 @@ using Cloud.ShowModels.Json;
 using Common.com;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Net;
 
 namespace Cloud.DataAccess
 {

@@ -3,7 +3,6 @@ namespace Cloud.DataAccess
     using Cloud.FileTransmit.DownManage;
     using Cloud.ShowModels;
     using Cloud.ShowModels.Json;
-    using CommUtil;
     using Common.com;
     using System;
     using System.Data;

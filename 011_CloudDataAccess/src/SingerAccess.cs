@@ -4,7 +4,6 @@ using Common.com;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using System.Net;
 using System.Web.Script.Serialization;
 
 namespace Cloud.DataAccess

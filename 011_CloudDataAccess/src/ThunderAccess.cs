@@ -2,7 +2,6 @@ using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Common.com;
 using System;
-using System.Net;
 using System.Web.Script.Serialization;
 
 namespace Cloud.DataAccess

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using System.Net;
 using System.Text;
 using System.Web.Script.Serialization;
 

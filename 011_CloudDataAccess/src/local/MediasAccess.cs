@@ -7,8 +7,6 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data;
 using MySql.Data.MySqlClient;
-using CloudEntity.local;
-using DataBaseCommon;
 
 namespace Cloud.DataAccess.local
 {
