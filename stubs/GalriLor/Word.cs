@@ -1,5 +1,5 @@
 // 代替外部库 GalriLor.Character (不在 NuGet 上): 只有调用处用到的 Word.Instance.WordsConDic,
-// 即一字对一字的简体→繁体表 (011 MusicChanage.GetStrChange)。表在 dll 旁的 STCharacters.txt,
+// 即一字对一字的简体→繁体表 (011 MusicChanage.GetStrChange)。表在程序目录 (bin/, dll 旁) 的 STCharacters.txt,
 // 取自 OpenCC 的 STCharacters (Debian libopencc-data), 第一次使用时读入。
 using System;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ namespace GalriLor.Character
         private Word()
         {
             WordsConDic = new Dictionary<string, string>();
-            string file = Path.Combine(Path.GetDirectoryName(typeof(Word).Assembly.Location), "STCharacters.txt");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "STCharacters.txt");
             foreach (string line in File.ReadAllLines(file, Encoding.UTF8))
             {
                 if (line.Length == 0 || line[0] == '#')
