@@ -58,7 +58,8 @@ namespace Cloud.FileTransmit.DownManage
         {
             add,
             edit,
-            remove
+            remove,
+            delete = remove
         }
         private delegate void ListOpHandeler(DownLoaderAbs dl, ListOp op);
 
@@ -1032,7 +1033,11 @@ namespace Cloud.FileTransmit.DownManage
     public enum DownLoadEngine
     {
         EmuleEngine = 0,
-        ThunderEngine = 1
+        ThunderEngine = 1,
+        FlashDown = EmuleEngine,//分块Http
+        P2PDwon = ThunderEngine,//迅雷P2P
+        Thunder = ThunderEngine,//直接下载
+        FTP = EmuleEngine//断点续传下载器
     }
 
 
@@ -1237,6 +1242,7 @@ namespace Cloud.FileTransmit.DownManage
 
 namespace Cloud.FileTransmit.MusicUpload
 {
+    using Cloud.FileTransmit.UpLoad;
     public enum UpLoadState
     {
         /// <summary>  
@@ -1312,7 +1318,9 @@ namespace Cloud.FileTransmit.UpLoad
         /// <summary> 
         /// 正在连接服务 
         /// </summary>
-        Conn
+        Conn,
+        UpLoading = Run,
+        循环上传 = Run
 
     }
     public delegate void MyEventHandler(object sender, MyEventArgs e);

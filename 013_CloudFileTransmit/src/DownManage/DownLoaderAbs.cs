@@ -235,7 +235,7 @@ namespace Cloud.FileTransmit.DownManage
                 }
                 else
                 {
-                    return ByteFormatter.ToString(Convert.ToInt64(FileSize));
+                    return global::Common.com.ByteFormat.ToString(Convert.ToInt64(FileSize));
                 }
             }
         }
@@ -313,7 +313,7 @@ namespace Cloud.FileTransmit.DownManage
                     // for example, a Rate of 1.5 passes 1500 to ByteFormatter. A NaN, infinite or
                     // too large Rate makes Convert.ToInt64 throw, which is logged and shown as
                     // "MAX/S".
-                    return ByteFormatter.ToString(Convert.ToInt64(Rate * 1000.0)) + "/S";
+                    return global::Common.com.ByteFormat.ToString(Convert.ToInt64(Rate * 1000.0)) + "/S";
                 }
                 catch (Exception exp)
                 {

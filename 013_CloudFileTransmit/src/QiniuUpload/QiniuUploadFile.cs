@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Common.com;

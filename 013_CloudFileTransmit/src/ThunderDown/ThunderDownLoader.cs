@@ -144,7 +144,7 @@ namespace Cloud.FileTransmit.ThunderDown
         public override EmuleResult DownloadToFile(bool isDownNow)
         {
             // Seeds the 60-second zero-speed window checked in Compute.
-            start_reqtime = Common.com.Utils.GetUnixTime();
+            start_reqtime = global::Common.com.Utils.GetUnixTime();
             bool ret = false;
 
             // The song is saved under its MusicNo with no extension added.
@@ -185,7 +185,7 @@ namespace Cloud.FileTransmit.ThunderDown
                         return EmuleResult.FILEPATH_ERROR;
                     }
 
-                    if (!Common.com.ValidHelper.IsNull(SavePath) && !Directory.Exists(SavePath))
+                    if (!global::Common.com.ValidHelper.IsNull(SavePath) && !Directory.Exists(SavePath))
                     {
                         Directory.CreateDirectory(SavePath);
                     }
@@ -385,7 +385,7 @@ namespace Cloud.FileTransmit.ThunderDown
             }
             catch (Exception ex)
             {
-                Common.com.ClassLoger.DEBUG("Emule", "DeleteTask()" + ex.Message);
+                global::Common.com.ClassLoger.DEBUG("Emule", "DeleteTask()" + ex.Message);
             }
             return EmuleResult.OPERATION_ERROR;
         }
@@ -434,7 +434,7 @@ namespace Cloud.FileTransmit.ThunderDown
             }
             catch (Exception ex)
             {
-                Common.com.ClassLoger.Error("ThunderDownLoader", "PauseTask()" + ex.Message);
+                global::Common.com.ClassLoger.Error("ThunderDownLoader", "PauseTask()" + ex.Message);
             }
             return EmuleResult.OPERATION_ERROR;
         }
@@ -545,7 +545,7 @@ namespace Cloud.FileTransmit.ThunderDown
                                 Tstatus = EPartFileStatus.PS_COMPLETE;
                                 break;
                             case 12:// 任务失败
-                                Common.com.ClassLoger.Info("QueryTaskInfo", "status:" + llStatus);
+                                global::Common.com.ClassLoger.Info("QueryTaskInfo", "status:" + llStatus);
                                 Tstatus = EPartFileStatus.PS_Failed;
                                 break;
                             default:
@@ -561,7 +561,7 @@ namespace Cloud.FileTransmit.ThunderDown
             }
             catch (Exception ex)
             {
-                Common.com.ClassLoger.Error("CloudClient", ex.Message);
+                global::Common.com.ClassLoger.Error("CloudClient", ex.Message);
             }
             return bRet ? EmuleResult.OPERATION_SUCCESS : EmuleResult.OPERATION_ERROR;
         }
@@ -594,7 +594,7 @@ namespace Cloud.FileTransmit.ThunderDown
 
                 if (Tstatus == EPartFileStatus.PS_AlwayDown)
                 {
-                    Common.com.ClassLoger.DEBUG("歌曲下载完成PS_AlwayDown");
+                    global::Common.com.ClassLoger.DEBUG("歌曲下载完成PS_AlwayDown");
                     DeleteTask(false);
                     TaskId = 0;
                     // DeleteTask reset the status to paused, so the marker is put back before
@@ -612,7 +612,7 @@ namespace Cloud.FileTransmit.ThunderDown
                 if (Tstatus == EPartFileStatus.PS_PushDown)
                 {
 
-                    Common.com.ClassLoger.DEBUG("歌曲下载完成PS_PushDown");
+                    global::Common.com.ClassLoger.DEBUG("歌曲下载完成PS_PushDown");
 
                     DeleteTask(false);
                     TaskId = 0;
@@ -640,19 +640,19 @@ namespace Cloud.FileTransmit.ThunderDown
 
                 if (Tstatus == EPartFileStatus.PS_COMPLETE) //如果已经下载完成了
                 {
-                    Common.com.ClassLoger.DEBUG("歌曲下载完成PS_COMPLETE");
+                    global::Common.com.ClassLoger.DEBUG("歌曲下载完成PS_COMPLETE");
                     // The engine task is removed but the finished file stays. Returning here ends
                     // polling, because DeleteTask already cleared RefDownStatus.
                     DeleteTask(false);
                     TaskId = 0;
                     if (DownLoadComplete != null)
                     {
-                        Common.com.ClassLoger.DEBUG("ThunderDownLoader", "执行下载完成事件");
+                        global::Common.com.ClassLoger.DEBUG("ThunderDownLoader", "执行下载完成事件");
                         DownLoadComplete(this, this);
                     }
                     else
                     {
-                        Common.com.ClassLoger.DEBUG("ThunderDownLoader", "无绑定下载完成事件");
+                        global::Common.com.ClassLoger.DEBUG("ThunderDownLoader", "无绑定下载完成事件");
                     }
                     Rate = 0;
                     _timer.Dispose();
@@ -685,10 +685,10 @@ namespace Cloud.FileTransmit.ThunderDown
                 // window. The second such window restarts the task through StopTask and
                 // ContinueTask, and ContinueTask starts a new polling chain. The first window
                 // instead probes Url with GET.
-                if (Rate == 0 && (start_reqtime + 60) < Common.com.Utils.GetUnixTime())
+                if (Rate == 0 && (start_reqtime + 60) < global::Common.com.Utils.GetUnixTime())
                 {
-                    Common.com.ClassLoger.DEBUG("thunderdownloader", new[] { Url, MusicInfo.MusicNo });
-                    start_reqtime = Common.com.Utils.GetUnixTime();
+                    global::Common.com.ClassLoger.DEBUG("thunderdownloader", new[] { Url, MusicInfo.MusicNo });
+                    start_reqtime = global::Common.com.Utils.GetUnixTime();
 
                     this.Zero_Times = this.Zero_Times + 1;
 
@@ -699,21 +699,21 @@ namespace Cloud.FileTransmit.ThunderDown
                         {
                             //重启
                             this.Zero_Times = 0;
-                            Common.com.ClassLoger.DEBUG("thunderdownloader", new[] { "长期下载速度为零从新启动", Common.com.ValidHelper.ToStr(MusicInfo.ID) });
+                            global::Common.com.ClassLoger.DEBUG("thunderdownloader", new[] { "长期下载速度为零从新启动", global::Common.com.ValidHelper.ToStr(MusicInfo.ID) });
                             StopTask();
                             ContinueTask();
                             return;
                         }
                         else if (!this.GET(this.Url))
                         {
-                            Common.com.ClassLoger.DEBUG("thunderdownloader",new[] { "下载链接过期", Common.com.ValidHelper.ToStr(MusicInfo.ID), Url });
+                            global::Common.com.ClassLoger.DEBUG("thunderdownloader",new[] { "下载链接过期", global::Common.com.ValidHelper.ToStr(MusicInfo.ID), Url });
                             this.DownUrlUnValid(this, this);
                             return;
                         }
                     }
                     catch (Exception ex)
                     {
-                        Common.com.ClassLoger.Error("ThunderDownLoader", ex.Message);
+                        global::Common.com.ClassLoger.Error("ThunderDownLoader", ex.Message);
                     }
                 }
 
@@ -729,7 +729,7 @@ namespace Cloud.FileTransmit.ThunderDown
                         errorcount = 0;
                         long status = 0;
                         ThunderDownHelper.GetFailureTaskDetail(ref status, TaskId);//失败状态下查询详细原因
-                        Common.com.ClassLoger.DEBUG("CloudClient", new[] { "DownLoader.Compute", "下载失败 failcode=" + status, Url });
+                        global::Common.com.ClassLoger.DEBUG("CloudClient", new[] { "DownLoader.Compute", "下载失败 failcode=" + status, Url });
                         Console.WriteLine("DownLoader.Compute", "下载失败 failcode=" + status, Url);
                         if (DownLoadFailed != null)
                         {
@@ -781,7 +781,7 @@ namespace Cloud.FileTransmit.ThunderDown
                 var streamReceive = res.GetResponseStream();
                 var streamReader = new StreamReader(streamReceive, Encoding.UTF8);
                 string str1 = streamReader.ReadLine();
-                if (!Common.com.ValidHelper.IsNull(str1)) //成功返回200
+                if (!global::Common.com.ValidHelper.IsNull(str1)) //成功返回200
                 {
                     ret = true;
                 }

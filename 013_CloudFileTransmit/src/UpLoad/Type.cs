@@ -2,8 +2,6 @@ using System;
 using Cloud.FileTransmit.Common;
 using System.Xml.Serialization;
 using System.Xml;
-using Cloud.FileTransmit.Net;
-using Cloud.FileTransmit.Http;
 
 namespace Cloud.FileTransmit.UpLoad
 {
@@ -177,7 +175,7 @@ namespace Cloud.FileTransmit.UpLoad
         }
         public static string ComSize(long size)
         {
-            return ByteFormatter.ToString(size);
+            return global::Common.com.ByteFormat.ToString(size);
         }
 
 
