@@ -23,19 +23,14 @@ using Xunit;
 namespace Cloud.Tests.ViewModes
 {
     /// <summary>
-    /// 010 的设置、启动、登录状态、下载门槛、磁盘与 21453 端口. 用 .ci/run 起的 MariaDB (stubs/db)、Redis、memcached;
-    /// 共用静态状态 (ClientSettingHelper.Setting, Global), 所以都在这一个类里依次运行
+    /// 010 的设置、启动、登录状态、下载门槛、磁盘与 21453 端口. 用 .ci/run 起的 MariaDB (stubs/db; thunder.ini 由
+    /// karaok 集合的 KaraokDb 写在工作目录)、Redis、memcached. 与其他 karaok 测试共用 Cloud_AppSetting 和 21454 端口,
+    /// 共用静态状态 (ClientSettingHelper.Setting, Global), 所以在 karaok 集合里依次运行
     /// </summary>
+    [Collection("karaok")]
     public class ViewModesTests
     {
-        static readonly string Tmp = Path.Combine(Path.GetTempPath(), "vm-test-" + Guid.NewGuid().ToString("N"));
-
-        static ViewModesTests()
-        {
-            // Mono 下 Windows 路径是工作目录里的文件名; 内容同 stubs/db/start-mariadb.sh 所写
-            File.WriteAllText(@"C:\thunder\thunder.ini", "[MainServer]\r\nDataBaseServerIp=127.0.0.1\r\nUserName=cloud\r\nPassword=cloud\r\n");
-            Directory.CreateDirectory(Tmp);
-        }
+        static readonly string Tmp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vm-test-" + Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>IPv6 回环上的 HTTP 应答 (替代点播盒; IPv4 的 8888 可能已由云平台替身 stubs/CloudStandIn 占用)</summary>
         static TcpListener Serve(int port, string body)
