@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Threading;
+using Common.com;
 
 namespace Cloud.UpdateApp
 {

@@ -15,7 +15,7 @@ namespace Cloud.UpdateSong
         /// <param name="msg"></param>
         public static void Log(string msg)
         {
-            string path = AppDomain.CurrentDomain.BaseDirectory + "cloudsong.txt";
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudsong.txt");//mono-service 的 BaseDirectory 不以分隔符结尾
             //如果文件大于2M就删除  
             try
             {

@@ -10,6 +10,8 @@ using System.ServiceModel.Channels;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using Cloud.ShowModels.Json;
+using Common.com;
 
 namespace Cloud.UpdateSong
 {
@@ -132,6 +134,8 @@ namespace Cloud.UpdateSong
                 }
                 foreach (string d in Directory.GetDirectories(path))
                 {
+                    // Linux 下驱动器即 "/", 不跟随符号链接 (/proc、/sys 中的环路会使遍历永不结束)
+                    if ((File.GetAttributes(d) & FileAttributes.ReparsePoint) != 0) continue;
                     GetFiles(dict, d);
                 }
             }

@@ -17,6 +17,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Diagnostics;
 using System.ServiceModel;
+using Common.com;
 
 namespace Cloud.UpdateSong
 {

@@ -8,6 +8,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using System.Xml;
+using Cloud.ShowModels.Json;
 
 namespace Cloud.UpdateSong
 {

@@ -17,7 +17,6 @@ using System.ServiceProcess;
 using System.Threading;
 
 
-using LxHttp;
 
 using System.Security.Cryptography.X509Certificates;
 
@@ -29,11 +28,8 @@ using System.Net.Security;
 
 
 
-using CloudUpdateTKConnFour;
 
-using Song.Entities;
 
-using CloudUpdateSong;
 
 
 
