@@ -88,13 +88,13 @@ namespace Cloud.Tests.UpdateSong
         {
             Assert.Contains("<a href=\"http://127.0.0.1:21455/disk/diskinfo?disk=\">", Get(""));
 
-            Dictionary<string, object> all = JsonHelper.DeserializeObject(Get("diskinfo?disk="));
+            Dictionary<string, object> all = JsonHelper.DeserializeObject<Dictionary<string, object>>(Get("diskinfo?disk="));
             Assert.Equal(1, all["code"]);
             Assert.True(Convert.ToInt64(((Dictionary<string, object>)((ArrayList)all["matches"])[0])["size"]) > 0);
             Assert.Equal(0, JsonHelper.DeserializeObject(Get("diskinfo?disk=" + fx.Root + "/nosuch"))["code"]);
 
             string song = NewFile("8001234.mpg", "hello ktv song");
-            Dictionary<string, object> len = JsonHelper.DeserializeObject(Get("filelength?file=" + song));
+            Dictionary<string, object> len = JsonHelper.DeserializeObject<Dictionary<string, object>>(Get("filelength?file=" + song));
             Assert.Equal(14, ((Dictionary<string, object>)((ArrayList)len["matches"])[0])["size"]);
             Assert.Equal("文件不存在", JsonHelper.DeserializeObject(Get("filelength?file=" + song + ".x"))["msg"]);
             Assert.Equal(1, GetT("exists?file=" + song).result);
