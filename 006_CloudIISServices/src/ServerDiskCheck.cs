@@ -16,7 +16,6 @@ using System.ServiceModel;
 using Cloud.IISServices.op;
 using System.ServiceModel.Web;
 using Microsoft.Win32;
-using CommUtil;
 namespace Cloud.IISServices
 {
     /// <summary>

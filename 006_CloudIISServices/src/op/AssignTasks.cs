@@ -1,7 +1,6 @@
 using Cloud;
 using Cloud.DataAccess;
 using Cloud.DataAccess.local;
-using Cloud.DataAccess.MData;
 using Cloud.ShowModels;
 using Cloud.ShowModels.local;
 using Cloud.ViewModes;
@@ -10,10 +9,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Data;
 using System.Threading;
-using CloudEntity;
 using Common.com;
 using System.Linq;
-using Cloud.DataAccess.VData;
 using Cloud.ViewModes.IISService;
 using Cloud.Foundations;
 

@@ -1,7 +1,5 @@
 using Cloud.DataAccess;
 using Cloud.DataAccess.local;
-using Cloud.DataAccess.MData;
-using Cloud.DataAccess.VData;
 using Cloud.ShowModels.local;
 using System.Collections.Generic;
 using Common.com;
@@ -9,7 +7,6 @@ using System.Threading;
 using System;
 using System.Security.Cryptography;
 using System.Linq;
-using Cloud.ViewModes.UserCenter;
 using System.Timers;
 using Cloud.ViewModes;
 using Cloud.ShowModels;

@@ -1,5 +1,4 @@
 using Cloud.DataAccess;
-using Cloud.DataAccess.client;
 using Cloud.ShowModels;
 using Common.com;
 using ICSharpCode.SharpZipLib.Zip;
@@ -273,7 +272,7 @@ namespace Cloud.IISServices.op
             UrlLength = 0;
             try
             {
-                string UrlHash = _musicaccess.GetMusicUrlMD5(Urlstr,ref UrlLength);
+                string UrlHash = _musicaccess.GetMusicUrlMD5(Urlstr,out UrlLength);
                 var localhash = Qiniu.Util.ETag.CalcHash(localFile);
                 ClassLoger.DEBUG("FileHash", string.Format("Local:{0} LocalHash:{1} Url:{2} UrlHash:{3}", localFile, localhash, Urlstr, UrlHash));
                 if (UrlHash.Contains(localhash))

@@ -21,8 +21,12 @@ namespace Cloud.IISServices.op
         /// </summary>
         public void start()
         {
-            // Only sets the flag. A loop that has already exited is not restarted by this.
             IsWork = true;
+            ThreadPool.QueueUserWorkItem(AddMovie);
+            ThreadPool.QueueUserWorkItem(DeleteMovie);
+            ThreadPool.QueueUserWorkItem(DelMoveList);
+            ThreadPool.QueueUserWorkItem(PushLocadMovieDownLoad);
+            ThreadPool.QueueUserWorkItem(DelLocadMovieError);
         }
 
         /// <summary>

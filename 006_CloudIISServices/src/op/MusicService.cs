@@ -244,7 +244,7 @@ namespace Cloud.IISServices.op
                     {
                         DateTime nowsychrotime = System.DateTime.Now.AddDays(-5);
                         string stime = "";
-                        if (TempleteHelper.GetValue(ref stime, "thunderudate", "synchro.db"))
+                        if (TempleteHelper.GetValue(out stime, "thunderudate", "synchro.db"))
                         {
                             DateTime.TryParse(stime, out nowsychrotime);
                         }
@@ -259,7 +259,7 @@ namespace Cloud.IISServices.op
                     {
                         try
                         {
-                            ViewService.MusicUpdateViewModel.Ins.SyncMusicInfo();
+                            MusicUpdateViewModel.Ins.SyncMusicInfo();
                         }
                         catch
                         {
@@ -309,7 +309,7 @@ namespace Cloud.IISServices.op
                     Second = 3600;
                     try
                     {
-                        ViewService.MusicUpdateViewModel.Ins.ServerDiskMsg();
+                        MusicUpdateViewModel.Ins.ServerDiskMsg();
                     }
                     catch { }
                     GC.Collect();

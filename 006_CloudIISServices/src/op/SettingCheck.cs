@@ -1,6 +1,5 @@
 using Cloud.DataAccess;
 using Cloud.DataAccess.local;
-using Cloud.IISServices.lisence;
 using Cloud.ShowModels.local;
 using Cloud.ViewModes;
 using Cloud.ViewModes.IISService;
@@ -156,7 +155,7 @@ namespace Cloud.IISServices.op
                         IsAlway = ClientSettingHelper.Setting.IsAlwayDown;
                         int hour = DateTime.Now.Hour;
                         if ((hour >= currenttime && hour < endtime) ||
-                            ((hour >= currenttime && hour < 24) || (hour >= 0 && hour < endtime) && ((currenttime >= endtime))))
+                            (((hour >= currenttime && hour < 24) || (hour >= 0 && hour < endtime)) && ((currenttime >= endtime))))
                         {
                             IsStop = false;
                         }

@@ -38,6 +38,14 @@ namespace Cloud.StandIn
                 return new Dictionary<string, object> { { "code", 1 }, { "count", Exec(c, "delete from medias where Media_ID=@id", p) } };
             }));
             On("/sql/cloud_batch_add", r => Db(c => BatchAdd(c, Path.Combine("/tmp", Path.GetFileName(r.Q("filename"))))));
+            // 磁盘 (df 式, KB): settings.json 的 vodisks 各挂载点, 大小与剩余取本机上其所在的文件系统
+            On("/sql/get_disk_stat", r => ((System.Collections.IEnumerable)C.Settings["vodisks"]).Cast<object>().Select(o => DiskStat(o.ToStr())).ToList());
+        }
+
+        static Dictionary<string, object> DiskStat(string mp)
+        {
+            DriveInfo d = DriveInfo.GetDrives().Where(x => mp.StartsWith(x.Name)).OrderByDescending(x => x.Name.Length).First();
+            return new Dictionary<string, object> { { "mp", mp }, { "size", d.TotalSize / 1024 }, { "left", d.AvailableFreeSpace / 1024 } };
         }
 
         object Db(Func<MySqlConnection, object> f)
