@@ -3,7 +3,6 @@ using System.Windows;
 using Cloud.ViewModes;
 using Cloud.ViewModes.Client;
 using Common.com;
-using DataAccess;
 using System.Windows.Threading;
 
 namespace Cloud.Views

@@ -8,13 +8,8 @@ using System.Windows.Input;
 using Cloud.ViewModes;
 using Cloud.ShowModels;
 using Common.com;
-using Cloud.Client.Controls;
 using Cloud.Foundations;
 using Cloud.CustomerControl;
-using Cloud.Client.Class;
-using Cloud.BaseForms;
-using Cloud.Client.Class.Helper;
-using Cloud.Views.Mv;
 using Cloud.ViewModes.Client;
 
 namespace Cloud.Views

@@ -51,7 +51,7 @@ namespace Cloud.Views
                     add.Visibility = System.Windows.Visibility.Visible;
                     spbefore = add;
                     break;
-                case 4: bbbtn = btnd;
+                case 4: bbbtn = btxg;
                     downmusic.Visibility = System.Windows.Visibility.Visible;
                     spbefore = downmusic;
                     break;
@@ -59,7 +59,7 @@ namespace Cloud.Views
                     about.Visibility = System.Windows.Visibility.Visible;
                     spbefore = about;
                     break;
-                case 6: bbbtn = btnd;
+                case 6: bbbtn = btmoive;
                     movie.Visibility = System.Windows.Visibility.Visible;
                     spbefore = movie;
                     break;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Cloud.Foundations;
+using Cloud.CustomerControl;
 using System.Diagnostics;
 
 namespace Cloud.Views

@@ -117,7 +117,7 @@ namespace Cloud.Views
             // After confirming, FilePath and every step tag are reset so the wizard starts clean
             // at step one.
             complete.Tag = "1";
-            CustomBox.Show("上传歌曲信息保存成功", "提示", CustomBoxButtons.OK, CustomBoxIcon.Success, ManageHelper.MainWindow);
+            CustomBox.Show("上传歌曲信息保存成功", "提示", CustomBoxButtons.OK, CustomBoxIcon.Success, (Window)ManageHelper.MainWindow);
             umvm.FilePath = "";
             one.Visibility = Visibility.Visible;
             two.Visibility = Visibility.Hidden;

@@ -9,6 +9,7 @@ using Cloud.Foundations;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Common.com;
+using System.Windows.Input;
 
 namespace Cloud.ViewModes.Client
 {
@@ -49,7 +50,8 @@ namespace Cloud.ViewModes.Client
                 ClassLoger.Info("CloudClient", "EmuleDownViewModel.AddTask", "取不到下载地址:" + info.MusicNo + "," + info.MusicID);
                 return null;
             }
-            DownLoaderAbs dl = DownLoadManage.Instance.AddTask(savePath, url, info, index);
+            // AppType 0 (WPF 客户端) 经窗口线程改队列; 没有 WPF 窗口线程的宿主 (AppType 1) 直接改, 同 DownLoadManage 下载完成时的做法
+            DownLoaderAbs dl = DownLoadManage.Instance.AddTask(savePath, url, info, index, DownLoadManage.Instance.AppType);
             if (isauto)
             {
                 DownLoadManage.Instance.ContinueTask(dl);
@@ -97,6 +99,133 @@ namespace Cloud.ViewModes.Client
             dl.RecSize = (ulong)Math.Max(item.recsize, 0);
             dl.Tstatus = (EPartFileStatus)item.tstatus;
             return dl;
+        }
+
+        /// <summary>
+        /// 下载队列里的任务账号异常 ("NotValid") 或套餐用完 ("NoMoneyNoHappy"), 转给主窗口
+        /// </summary>
+        public event NotValidHandler OnNotValidHandler;
+
+        private bool _engineStarted;
+
+        /// <summary>
+        /// 客户端下载引擎 (启动窗口第 1 步, 引擎已由 InitDownEngine 选定): 接上 DownLoadManage 的事件, 只接一次
+        /// </summary>
+        public void StartEngine()
+        {
+            if (_engineStarted)
+            {
+                return;
+            }
+            _engineStarted = true;
+            DownLoadManage.Instance.OnDownComplete += new DownLoadHandler(Instance_OnDownComplete);
+            DownLoadManage.Instance.OnNotValidHandler += new NotValidHandler((sender, args) =>
+            {
+                if (OnNotValidHandler != null)
+                {
+                    OnNotValidHandler(sender, args);
+                }
+            });
+        }
+
+        /// <summary>
+        /// 下完一个文件: 下载记录 (Cloud_DownFile) 记为完成; 歌曲 (FileType "0") 写入 KTV 曲库, 同引擎推送下载完成时 (004 PushMusic.DownComplete)
+        /// </summary>
+        private void Instance_OnDownComplete(object sender, DownLoaderAbs args)
+        {
+            try
+            {
+                _dal.Update(args.MusicInfo.MusicNo, args.MusicInfo.ID, 1);
+                if (args.MusicInfo.FileType == "0")
+                {
+                    _musicaccess.AddMedias(ValidHelper.ToStr(args.MusicInfo.MusicID), ClientSettingHelper.Setting.DepotType, Global.Instance.StoreId, Global.Instance.UID,
+                        args.MusicInfo.MusicPath, args.MusicInfo.MusicNo, args.MusicInfo.Music_Type, 1);
+                }
+            }
+            catch (Exception ex)
+            {
+                ClassLoger.Error("CloudClient", "EmuleDownViewModel.DownComplete()" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 启动时把未下完的下载记录 (Cloud_DownFile, MusicType 0) 装回下载队列; 返回装入的个数
+        /// </summary>
+        public object Load()
+        {
+            int n = 0;
+            try
+            {
+                foreach (DownFile item in _dal.GetDownList(0))
+                {
+                    if (!DownLoadManage.Instance.DownAbsDict.Values.Any(a => a.MusicInfo.ID == item.id))
+                    {
+                        DownLoadManage.Instance.LoadTask(GetLoader(item), DownLoadManage.Instance.AppType);
+                        n++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ClassLoger.Error("CloudClient", "EmuleDownViewModel.Load()" + ex.Message);
+            }
+            return n;
+        }
+
+        private RelayCommand _autoStartDown;
+        /// <summary>
+        /// 开始下载队列里未在下载的任务 (到同时下载上限为止); 下载地址已失效的先重新取
+        /// </summary>
+        public ICommand AutoStartDown
+        {
+            get
+            {
+                if (_autoStartDown == null)
+                {
+                    _autoStartDown = new RelayCommand(param =>
+                    {
+                        foreach (DownLoaderAbs dl in DownLoadManage.Instance.DownList.ToList())
+                        {
+                            if (dl.Tstatus == EPartFileStatus.PS_READY || dl.Tstatus == EPartFileStatus.PS_EMPTY)
+                            {
+                                continue;
+                            }
+                            if (string.IsNullOrEmpty(dl.Url))
+                            {
+                                string url = GetUrl(dl.MusicInfo);
+                                dl.Url = url == "error" ? null : url;
+                            }
+                            if (DownLoadManage.Instance.ContinueTask(dl) == 2)
+                            {
+                                break;
+                            }
+                        }
+                    });
+                }
+                return _autoStartDown;
+            }
+        }
+
+        private RelayCommand _stopAll;
+        /// <summary>
+        /// 暂停下载队列里的全部任务
+        /// </summary>
+        public ICommand StopAll
+        {
+            get
+            {
+                if (_stopAll == null)
+                {
+                    _stopAll = new RelayCommand(param =>
+                    {
+                        foreach (DownLoaderAbs dl in DownLoadManage.Instance.DownList.ToList())
+                        {
+                            DownLoadManage.Instance.PauseTask(dl);
+                        }
+                    });
+                }
+                return _stopAll;
+            }
         }
 
         private double _currentStatus;
