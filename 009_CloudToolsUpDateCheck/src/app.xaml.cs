@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace Cloud.Tools.UpDateCheck
@@ -7,6 +8,15 @@ namespace Cloud.Tools.UpDateCheck
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// 启动主函数: 经 Single 只运行一个实例
+        /// </summary>
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            new Single().Run(args);
+        }
+
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             MainWindow window = new MainWindow();
