@@ -123,6 +123,7 @@ namespace Cloud.Tests.ViewModes
             int h = DateTime.Now.Hour;
             ClientSettingHelper.Setting = new ShowCloudSettingInfo { DownLoadPath = Path.Combine(Tmp, "down"), DownBTime = (h + 22) % 24, DownETime = (h + 23) % 24 };
             ObservableCollection<ShowMusic> none = new ObservableCollection<ShowMusic>();
+            new DownLoadHelper();                                    // 时段在建 DownLoadHelper 时判定 (单例可能已由别的测试建好)
             Assert.Equal(-5, DownLoadHelper.Instance.Add(none, 0));
             SettingViewModel.Int.IsDownStop = false;
 
