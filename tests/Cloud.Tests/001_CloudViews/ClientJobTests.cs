@@ -210,7 +210,11 @@ namespace Cloud.Tests.Views
                 Assert.True(svm.IsDownStop);
                 Assert.Equal((hour + 2) % 24, new SettingAccess().Karaok_GetSetting().DownETime);
             }
-            finally { svm.SaveComplete -= h; svm.OnShowMessageBox -= t; SettingViewModel.Int.IsDownStop = false; }
+            finally
+            {
+                svm.SaveComplete -= h; svm.OnShowMessageBox -= t; SettingViewModel.Int.IsDownStop = false;
+                File.Delete(Cloud.Foundations.MemoryUser.FilePath + @"\setting.db");
+            }
         }
     }
 }
