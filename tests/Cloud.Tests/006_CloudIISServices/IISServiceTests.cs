@@ -66,7 +66,7 @@ namespace Cloud.Tests.IISServices
             host.Start();
             try
             {
-                for (int i = 0; i < 100 && LoginAPI.Ins.cloudiiserveruse() != 1; i++)
+                for (int i = 0; i < 100 && HttpUtils.Ins.GET("http://127.0.0.1:21452/cloud/clouduse", 2000) == ""; i++)
                     Thread.Sleep(200);
                 LoginAPI api = LoginAPI.Ins;
                 Assert.Null(api.Hello("501", "ktvadmin"));                       // 未登录: 门店不符
