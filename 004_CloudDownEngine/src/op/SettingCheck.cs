@@ -7,7 +7,6 @@ using System.Data;
 using Common.dal;
 using Common.com;
 using Cloud.ViewModes;
-using Cloud.ShowModels.ui;
 using Cloud.FileTransmit.DownManage;
 using Cloud.ViewModes.IISService;
 using Cloud.ViewModes.ViewService;

@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Cloud.SocketManage;
 using System.Threading;
 using Common.com;
 using Cloud.ViewModes.IISService;
 using Cloud.FileTransmit.DownManage;
 using Cloud.DataAccess;
 using System.Net.Sockets;
-using Cloud.DataAccess.DownAccess;
 using Cloud.ShowModels;
 using Cloud.ShowModels.local;
-using Cloud.ShowModels.ui;
 using Common.dal;
-using Cloud.ShowModels.DownModels;
 using Cloud.ViewModes;
 using Cloud.DownEngine.DownManage;
 

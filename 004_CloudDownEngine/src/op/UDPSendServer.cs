@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
-using Cloud.Factorys;
 using Cloud.ViewModes;
 using System.Threading;
 
