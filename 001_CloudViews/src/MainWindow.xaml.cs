@@ -8,11 +8,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Microsoft.Windows.Shell;
 using Cloud.ViewModes;
 using Cloud.ViewModes.Client;
 using System.Windows.Threading;
-using Cloud.ViewModes.Helper;
 using Cloud.ShowModels;
 using System.ComponentModel;
 using Cloud.CustomerControl;
@@ -1207,7 +1205,7 @@ namespace Cloud.Views
                     {
                         try
                         {
-                            string str = MemoryUser.FilePath + "CloudUpDate.exe";
+                            string str = MemoryUser.FilePath + "\\CloudUpDate.exe";
                             if (System.IO.File.Exists(str))
                             {
                                 System.Diagnostics.Process.Start(str);
