@@ -9,7 +9,7 @@ using System.Text;
 namespace Common.com
 {
     /// <summary>
-    /// HttpWebRequest 封装: 返回响应正文, 出错返回 ""
+    /// HttpWebRequest 封装: 返回响应正文, 出错返回 null
     /// </summary>
     public class HttpUtils
     {
@@ -39,7 +39,7 @@ namespace Common.com
             catch (Exception ex)
             {
                 ClassLoger.Error("HttpUtils.GET", url, ex.Message);
-                return "";
+                return null;
             }
         }
 
@@ -73,7 +73,7 @@ namespace Common.com
             catch (Exception ex)
             {
                 ClassLoger.Error("HttpUtils.POST", url, ex.Message);
-                return "";
+                return null;
             }
         }
 
