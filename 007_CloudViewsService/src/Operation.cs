@@ -1,5 +1,3 @@
-using Cloud.Entity.PublishEntity;
-using Cloud.Entity;
 using Cloud.Foundations;
 using Cloud.ViewModes.ViewService;
 using Cloud.ViewModes;

@@ -98,7 +98,7 @@ namespace Cloud.ViewModes
                     // throws. A file without a version resource gives an empty string instead,
                     // which fails the check above, so the lookup repeats on the next read.
                     clientVersion = "4.0.0.0";
-                    string filePath = AppDomain.CurrentDomain.BaseDirectory + "CloudClient.exe";
+                    string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CloudClient.exe");
                     try
                     {
                         if (File.Exists(filePath))

@@ -41,7 +41,7 @@ namespace Cloud.ViewModes.ViewService
                     _local.Karaok_UpdateSongVersion(filepath);
                     isupdate = true;
                 }
-                string version = FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "CloudClient.exe").FileVersion;
+                string version = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CloudClient.exe")).FileVersion;
 
                 AppVersion av = _appupdate.GetVersion(version);
                 if (av != null)
@@ -49,7 +49,7 @@ namespace Cloud.ViewModes.ViewService
                     string url = av.packurl;
                     string newVersion = av.version;
                     string filename = url.Substring(url.LastIndexOf("/") + 1);
-                    string upPath = AppDomain.CurrentDomain.BaseDirectory + "cloudUpdate";
+                    string upPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudUpdate");
                     if (!Directory.Exists(upPath))
                     {
                         Directory.CreateDirectory(upPath);

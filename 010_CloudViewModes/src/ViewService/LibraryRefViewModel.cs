@@ -47,7 +47,7 @@ namespace Cloud.ViewModes.ViewService
 
         #region 点播库数据更新使用
 
-        private string path_li = AppDomain.CurrentDomain.BaseDirectory + @"library\";
+        private string path_li = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"library\");
         private List<KaraokImportMedia> MediaList = new List<KaraokImportMedia>();
         private List<KaraokActor> ActorList = new List<KaraokActor>();
         private Dictionary<string, KaraokMedias> dict = new Dictionary<string, KaraokMedias>();//本地媒体资料

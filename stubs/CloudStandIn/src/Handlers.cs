@@ -34,10 +34,12 @@ namespace Cloud.StandIn
             On(m + "cloudextension", r => JT(C.Setting("extension")));
             On(m + "getmusicclasslist", r => JR(Valid(r.I("depot")).OrderBy(s => s.no).Select(ToMusic), r.I("pageindex", 1), r.I("pagesize", 20)));
             On(m + "getgreatmusiclist", r => JR(C.Songs.Where(s => s.great && s.state == 1).Select(s => s.no)));
-            On(m + "getrefmusiclibrary", r => JR(C.Materials.Select(x => new MaterialInfo
+            // 点播库资料 (type 0 歌曲, 1 歌星): 该类资料由新到旧, baseurl 为生成的资料文件
+            On(m + "getrefmusiclibrary", r => JR(C.Materials.Where(x => x["kind"].TryToInt() == r.I("type")).OrderByDescending(x => x["id"].TryToInt()).Select(x => new MaterialInfo
             {
                 id = x["id"].TryToInt(), filename = x["filename"].ToStr(), name = x["name"].ToStr(), savepath = x["savepath"].ToStr(),
-                version = x["version"].ToStr(), type = x["type"].TryToInt(), cdate = Date(x["cdate"]), state = x["state"].TryToInt(), baseurl = FileHost + "/media/"
+                version = x["version"].ToStr(), type = x["type"].TryToInt(), cdate = Date(x["cdate"]), state = x["state"].TryToInt(),
+                baseurl = string.Format("{0}/files/library.txt?id={1}&depot={2}&normal={3}", FileHost, x["id"], r.I("depot"), r.I("normal"))
             })));
             On(m + "addmusicdownload", r => JR(new[] { Change(() =>
             {
@@ -99,6 +101,7 @@ namespace Cloud.StandIn
                 B(s.ishd), B(s.isnew), B(s.isoften), B(s.isreplace), s.version, s.language, s.no, T(s, 0), T(s, 1), B(s.state == 1), s.unixtime, s.versiondate, s.name,
                 string.Join(",", C.SingersOf(s).Select(x => x.name)), s.auth))));
             On("/files/all.txt", AllFile);
+            On("/files/library.txt", Library);
             On("/files/rank.txt", r => Lines(Valid(0).OrderByDescending(Plays).ThenBy(s => s.no).Select(s => s.no.ToString())));
             On("/files/banned.txt", r => Lines(C.Songs.Where(s => s.banned).Select(s => s.no.ToString())));
 
@@ -325,6 +328,23 @@ namespace Cloud.StandIn
                 Music_Date = s.versiondate, Music_State = 1, Music_Path = s.file, Music_Size = new FileInfo(C.MediaPath(s.file)).Length,
                 Coding_Standard = s.videoformat, SeedUrl = "", Url_Type = 0, Music_md5 = C.Md5(s.file)
             } });
+        }
+
+        /// <summary>
+        /// 点播库资料文件 (getrefmusiclibrary): 首行 KTV+版本, 次行日期. 歌曲资料每首 "歌曲|名|语种|主题|歌星|视频格式|左声道|右声道|文件名|视频类型|音量|音频格式|简拼|
+        /// 语种类型|笔画|笔画数|新歌|字数|哼唱|拼音", 歌星为 名,类别,简拼,拼音 (normal=1 为 名,类别); 歌星资料每人 编号|名|类别|拼音|简拼
+        /// </summary>
+        object Library(Req r)
+        {
+            var x = C.Materials.FirstOrDefault(m => m["id"].TryToInt() == r.I("id"));
+            if (x == null) return null;
+            string head = "KTV" + x["version"].ToStr() + "\r\n" + x["cdate"].ToStr() + "\r\n";
+            if (x["kind"].TryToInt() == 1)
+                return head + Lines(C.Singers.Select(g => string.Join("|", g.id, g.name, g.type, g.pinyin, g.jianpin)));
+            return head + Lines(Valid(r.I("depot")).Select(s => string.Join("|", "歌曲", s.name, s.language, string.Join(",", s.themes),
+                string.Join(",", C.SingersOf(s).Select(g => r.I("normal") == 1 ? g.name + "," + g.type : string.Join(",", g.name, g.type, g.jianpin, g.pinyin))),
+                s.videoformat, s.ztrack, s.ytrack, Path.GetFileName(s.file), s.videotype, s.volume, s.audioformat, s.jianpin, s.languagetype, s.stroke, s.bihua,
+                B(s.isnew), s.zwf, "0", s.pinyin)));
         }
 
         /// <summary>

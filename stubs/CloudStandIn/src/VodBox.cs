@@ -37,6 +37,12 @@ namespace Cloud.StandIn
                 Exec(c, "delete from mediafiles where MediaFile_MediaManage_ID in (select Media_Manage_ID from medias where Media_ID=@id)", p);
                 return new Dictionary<string, object> { { "code", 1 }, { "count", Exec(c, "delete from medias where Media_ID=@id", p) } };
             }));
+            // 盘信息: settings.json 的 vodisks (盘 mp 对本机目录 path), size 为字节, left 为 KiB, 取自该目录所在的文件系统
+            On("/sql/get_disk_stat", r => ((System.Collections.IEnumerable)C.Settings["vodisks"]).Cast<Dictionary<string, object>>().Select(d =>
+            {
+                var di = new DriveInfo(d["path"].ToStr());
+                return new Dictionary<string, object> { { "mp", d["mp"] }, { "size", di.TotalSize }, { "left", di.AvailableFreeSpace / 1024 } };
+            }).ToList());
             On("/sql/cloud_batch_add", r => Db(c => BatchAdd(c, Path.Combine("/tmp", Path.GetFileName(r.Q("filename"))))));
         }
 
