@@ -125,6 +125,10 @@ namespace Cloud.DownEngine
             {
                 NewConnection(serviceSock.EndAccept(ar));
             }
+            catch (ObjectDisposedException)
+            {
+                return; // 监听已关闭: 不再接受连接 (否则下面的 BeginAccept 在线程池上抛出, 进程退出)
+            }
             catch (Exception exp)
             {
                 Console.WriteLine(exp.ToString());

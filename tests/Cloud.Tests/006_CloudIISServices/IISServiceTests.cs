@@ -100,7 +100,7 @@ namespace Cloud.Tests.IISServices
             finally
             {
                 host.Stop();
-                AppDomain.Unload(domain);
+                // AppDomain 不卸载: Mono 6.8 卸载后测试宿主会在本机代码中崩溃 (SIGSEGV)
             }
         }
 

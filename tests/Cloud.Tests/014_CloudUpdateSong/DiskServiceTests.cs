@@ -42,14 +42,14 @@ namespace Cloud.Tests.UpdateSong
             Nginx = (NginxHost)AppDomain.CreateDomain("nginx-disk", null, new AppDomainSetup { ApplicationBase = baseDir })
                 .CreateInstanceAndUnwrap(typeof(NginxHost).Assembly.FullName, typeof(NginxHost).FullName);
             NginxEndPoint = Nginx.Start(Path.Combine(Root, "www"));
-            for (int i = 0; i < 100 && DiskServiceTests.Get("") == ""; i++)
+            for (int i = 0; i < 100 && string.IsNullOrEmpty(DiskServiceTests.Get("")); i++)
                 Thread.Sleep(200);
         }
 
         public void Dispose()
         {
             host.Stop();
-            AppDomain.Unload(domain);
+            // AppDomain 不卸载: Mono 6.8 卸载后测试宿主会在本机代码中崩溃 (SIGSEGV)
             Directory.Delete(Root, true);
         }
     }
