@@ -1,3 +1,4 @@
+// 替身: 云平台替身的数据目录 (data/*.json) 的读取与其中的类型.
 using System;
 using System.Collections.Generic;
 using System.IO;

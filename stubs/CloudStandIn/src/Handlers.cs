@@ -1,3 +1,4 @@
+// 替身: 云平台替身的各操作 (*.aspx 服务与 API 路径) 的回答.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -285,7 +286,7 @@ namespace Cloud.StandIn
             };
         }
 
-        /// <summary>登录成功 (code 2): 新会话; dcount 扣除该账号已记录的下载; Wpayment 0 (未付款)</summary>
+        /// <summary>登录成功 (code 2): 新会话; 无套餐 (mealtype -1, dcount 0), Wpayment 0 (未付款)</summary>
         object Login(Account a)
         {
             return Change(() =>
@@ -293,11 +294,10 @@ namespace Cloud.StandIn
                 S.sessions.RemoveAll(x => x.uid == a.uid);
                 var s = new Session { uid = a.uid, validkey = Guid.NewGuid().ToString("N"), token = Guid.NewGuid().ToString("N"), expire = DateTime.Now.AddHours(2) };
                 S.sessions.Add(s);
-                int used = S.downloads.Count(d => d["userid"].TryToInt() == a.uid);
                 var info = new LoginInfo
                 {
                     uid = a.uid, uname = a.uname, storeid = a.storeid, groupid = a.groupid, maxspeed = a.maxspeed, musicauth = a.musicauth, meal = a.meal, mealtype = a.mealtype,
-                    dcount = Math.Max(0, a.dcount - used), validkey = s.validkey, token = s.token, expire = s.expire, btime = Date(a.btime), etime = Date(a.etime),
+                    dcount = a.dcount, validkey = s.validkey, token = s.token, expire = s.expire, btime = Date(a.btime), etime = Date(a.etime),
                     Wpayment = 0, paymentError = C.Setting("paymenterror")
                 };
                 var reply = JR(new[] { info });
@@ -311,15 +311,8 @@ namespace Cloud.StandIn
         object MusicDownUrl(Req r)
         {
             Session ses;
-            int used;
-            lock (S)
-            {
-                ses = S.ByKey(r.Q("validkey"));
-                used = S.downloads.Count(d => d["userid"].TryToInt() == r.I("userid"));
-            }
+            lock (S) ses = S.ByKey(r.Q("validkey"));
             if (ses == null || ses.uid != r.I("userid")) return Fail(-1, "登录已失效, 请重新登录");
-            Account a = C.Accounts.First(x => x.uid == ses.uid);
-            if (a.mealtype != 0 && used >= a.dcount) return Fail(-3, "下载次数已用完");
             Song s = C.Song(r.I("musicno"));
             if (s == null || s.state != 1 || !File.Exists(C.MediaPath(s.file))) return Fail(-2, "歌曲不存在或已下架");
             return JR(new[] { new MusicLink

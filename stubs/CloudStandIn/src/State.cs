@@ -1,3 +1,4 @@
+// 替身: 云平台替身保存调用方写入的状态 (state.json).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// 替身: Linux 点播盒 API (端口 8888), 写本机 MariaDB karaok 库.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,7 +133,7 @@ namespace Cloud.StandIn
         }
 
         /// <summary>
-        /// 录歌服务器格式的批量文件 (首行 "雷石KTV42.1", 空行, 每行 "歌曲|名|语种|主题|歌星(名,类别,简拼,拼音,…)|格式|右声道|左声道|文件|…|简拼|…|笔画|…|拼音|…"):
+        /// 录歌服务器格式的批量文件 (首行 KTV 与版本, 空行, 每行 "歌曲|名|语种|主题|歌星(名,类别,简拼,拼音,…)|格式|右声道|左声道|文件|…|简拼|…|笔画|…|拼音|…"):
         /// 逐行加歌星与歌曲
         /// </summary>
         object BatchAdd(MySqlConnection c, string path)

@@ -44,13 +44,13 @@ namespace Cloud.Tests.Views
             lvm.LoginCmd.Execute(true);
             Assert.False(string.IsNullOrEmpty(lvm.Message));
             SignIn();
-            Assert.Equal(501, Global.Instance.StoreId);
+            Assert.Equal(new[] { 501, -1 }, new[] { Global.Instance.StoreId, Global.Instance.MealType }); // 替身不给套餐
             Assert.False(string.IsNullOrEmpty(UserValidateInfo.ValidInfo.validkey));
             new LoginViewModel().LogOutCmd.Execute(true);
             Assert.Equal(new[] { 0, 0 }, new[] { Global.Instance.UID, Global.Instance.StoreId });
         }
 
-        /// <summary>雷石曲库页翻页 (ThunderMusicViewModel → GetThunderMusicList); 搜索框回车 (QueryResultViewModel): 关键字分页, 再按更新时间筛本页</summary>
+        /// <summary>ThunderMusic 页翻页 (ThunderMusicViewModel → GetThunderMusicList); 搜索框回车 (QueryResultViewModel): 关键字分页, 再按更新时间筛本页</summary>
         [Fact]
         public void BrowseThunderPagesAndSearchKeyword()
         {
@@ -84,12 +84,13 @@ namespace Cloud.Tests.Views
 
         /// <summary>
         /// 曲库页 "下载" (DownLoadHelper.Add): 向云平台取下载地址, eMule 引擎 (替身) 下完; 启动时接上的完成事件把下载记录记为完成.
-        /// 替身账号未付费 (Wpayment 0, 下载门槛拒绝, 见 010 的测试), 这里当作已付费
+        /// 替身账号无套餐且未付费 (MealType -1, Wpayment 0, 下载门槛拒绝, 见 010 的测试), 这里当作已购不限量套餐并已付费
         /// </summary>
         [Fact]
         public void DownloadButton_QueuesSongEmuleFetchesItCompletionRecorded()
         {
             SignIn();
+            Global.Instance.MealType = 0;
             Global.Instance.Wpayment = 1;
             ClientSettingHelper.Setting = new ShowCloudSettingInfo { DepotType = 1, IsNormal = true, DownLoadPath = Tmp, HostIp = "127.0.0.1" };
             DownLoadManage m = DownLoadManage.Instance;

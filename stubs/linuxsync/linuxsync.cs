@@ -1,3 +1,4 @@
+// 替身: Linux 点播服务器的文件同步协议 (外部代码), 编入 016 Common; 文件按路径在本机复制、查询与删除.
 using System;
 using System.IO;
 using Common.model;
@@ -16,13 +17,9 @@ namespace Common.com
             get { return ins; }
         }
 
-        private string user;
-        private string pwd;
-
+        /// <summary>同步协议的账号: 本机复制用不到</summary>
         public void Init(string user, string pwd)
         {
-            this.user = user;
-            this.pwd = pwd;
         }
 
         public remotefileinfo getfileinfo(string ip, string path)
