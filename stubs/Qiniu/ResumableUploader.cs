@@ -22,12 +22,7 @@ namespace Qiniu.IO.Model
 {
     public enum ChunkUnit
     {
-        U128K = 1,
-        U256K = 2,
-        U512K = 4,
-        U1024K = 8,
-        U2048K = 16,
-        U4096K = 32
+        U1024K = 8
     }
 }
 

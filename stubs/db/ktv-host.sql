@@ -129,4 +129,10 @@ create procedure sp_sequence()
 begin
   update medias m set m.Media_Manage_ID = m.Media_ID where m.Media_Manage_ID is null or m.Media_Manage_ID = 0;
 end//
+
+-- 点播系统 (机顶盒) 的版本: 一行, 列 KaraokVersion
+create procedure sp_ReadNewKaraokVersion()
+begin
+  select Configure_Version as KaraokVersion from configures limit 1;
+end//
 delimiter ;

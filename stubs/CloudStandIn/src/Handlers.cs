@@ -60,6 +60,9 @@ namespace Cloud.StandIn
                 return JR(Depot(r.I("depot")).Where(s => nos.Contains(s.no)).Select(ToMusic));
             });
             On(m + "getmusiclist", r => JR(Search(Valid(r.I("depot")), r.Q("key"), r.I("type")).OrderByDescending(Plays).ThenBy(s => s.no).Select(ToMusic), r.I("index", 1), r.I("size", 20)));
+            // 搜索框提示: 歌名与歌星名中含关键词的 (名/拼音/简拼)
+            On(m + "getkeywordlist", r => JR(Search(Valid(r.I("depot")), r.Q("keyword"), 1).Select(s => new KeyWord { name = s.name, jianpin = s.jianpin })
+                .Concat(Singers(r.Q("keyword"), "").Select(x => new KeyWord { name = x.name, jianpin = x.jianpin })).GroupBy(k => k.name).Select(g => g.First())));
             On(m + "getansymusicfile", r => JT(string.Format("{0}/files/ansymusic.txt?depot={1}&mp3={2}", FileHost, r.I("depot"), r.I("badtype") == 11 ? 1 : 0)));
             On(m + "getallmusicfile", r => new[] { 3, 4, 5, 7, 12, 15 }.Contains(r.I("musictype"))
                 ? JT(string.Format("{0}/files/all.txt?depot={1}&type={2}", FileHost, r.I("depot"), r.I("musictype")))
@@ -106,9 +109,16 @@ namespace Cloud.StandIn
             On("/files/rank.txt", r => Lines(Valid(0).OrderByDescending(Plays).ThenBy(s => s.no).Select(s => s.no.ToString())));
             On("/files/banned.txt", r => Lines(C.Songs.Where(s => s.banned).Select(s => s.no.ToString())));
 
+            // ---- 歌星: 按关键词与类别 (空为全部) 分页 ----
+            On("singerservice.aspx/getsingerlist_new", r => JR(Singers(r.Q("keyword"), r.Q("type")).Select(x => new Singer
+            {
+                Singer_Id = x.id, Singer_Name = x.name, Singer_PinYin = x.pinyin, Singer_JianPin = x.jianpin, Singer_TypeName = x.type, Singer_Head = ""
+            }), r.I("pageindex", 1), r.I("pagesize", 20)));
+
             // ---- 授权: 没有加密狗, 一律拒绝 ----
             On("authareaservice.aspx/getktvauth", r => Fail(0, "加密狗未授权"));
             On("ktvservice.aspx/getktvbydog", r => Fail(0, "加密狗不存在"));
+            On("ktvappservice.aspx/getstorejson", r => Fail(0, "加密狗不存在"));
             On("openservice.aspx/settingsnew", r => Fail(0, "加密狗未授权"));
             On("/cdn/downspeed", r => new Dictionary<string, object> { { "code", 0 }, { "msg", "加密狗未授权" } });
             On("/stb/stbtype", r => new Dictionary<string, object> { { "code", 1 }, { "list", C.Settings["stbtypes"] } });
@@ -239,6 +249,13 @@ namespace Cloud.StandIn
             Func<string, bool> has = t => (t ?? "").IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
             return songs.Where(s => (type != 2 && (has(s.name) || has(s.pinyin) || has(s.jianpin)))
                 || (type != 1 && C.SingersOf(s).Any(x => has(x.name) || has(x.pinyin) || has(x.jianpin))));
+        }
+
+        /// <summary>歌星名/拼音/简拼含关键词 (不分大小写), 类别为 type (空为全部)</summary>
+        IEnumerable<SingerData> Singers(string key, string type)
+        {
+            Func<string, bool> has = t => string.IsNullOrEmpty(key) || (t ?? "").IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
+            return C.Singers.Where(x => (string.IsNullOrEmpty(type) || x.type == type) && (has(x.name) || has(x.pinyin) || has(x.jianpin)));
         }
 
         Music ToMusic(Song s)

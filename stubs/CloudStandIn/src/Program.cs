@@ -70,10 +70,15 @@ namespace Cloud.StandIn
             try
             {
                 r.Query = HttpUtility.ParseQueryString(ctx.Request.Url.Query, Encoding.UTF8);
-                using (var sr = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                    r.Body = sr.ReadToEnd();
                 Console.WriteLine("{0:HH:mm:ss} {1} {2}:{3}{4} op={5}", DateTime.Now, ctx.Request.HttpMethod, ctx.Request.Url.Host, ctx.Request.Url.Port, r.Path, r.Q("op"));
                 string file = r.Path.TrimStart('/');
+                if (ctx.Request.HttpMethod == "PUT")
+                {
+                    Upload(r, Uri.UnescapeDataString(file));
+                    return;
+                }
+                using (var sr = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+                    r.Body = sr.ReadToEnd();
                 if (file.StartsWith("media/", StringComparison.OrdinalIgnoreCase))
                 {
                     Media(r, file.Substring(6));
@@ -105,6 +110,26 @@ namespace Cloud.StandIn
             ctx.Response.ContentLength64 = b.Length;
             ctx.Response.OutputStream.Write(b, 0, b.Length);
             ctx.Response.Close();
+        }
+
+        /// <summary>上传 (会员上传与七牛分块上传): PUT 的原始字节存到状态目录 uploads/ 下的同一路径; 带 Content-Range 的块写在其起始位置</summary>
+        void Upload(Req r, string name)
+        {
+            if (name.Contains(".."))
+            {
+                Send(r.Ctx, 400, "text/plain", "bad path");
+                return;
+            }
+            string path = Path.Combine(Path.GetDirectoryName(S.FilePath), "uploads", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string range = r.Ctx.Request.Headers["Content-Range"] ?? "";
+            long from = range.StartsWith("bytes ") ? ValidHelper.TryToLong(range.Substring(6).Split('-')[0], 0) : 0;
+            using (var fs = new FileStream(path, from > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write))
+            {
+                fs.Position = from;
+                r.Ctx.Request.InputStream.CopyTo(fs);
+            }
+            Send(r.Ctx, 200, "application/json; charset=utf-8", JsonHelper.SerializeObject(JT("/" + name)));
         }
 
         /// <summary>data/media 下的文件: GET/HEAD, ETag 为 MD5, 支持 Range (bytes=a-b, a-, -n)</summary>

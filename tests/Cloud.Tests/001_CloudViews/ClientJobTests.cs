@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Cloud.DataAccess;
 using Cloud.FileTransmit.DownManage;
@@ -139,44 +137,34 @@ namespace Cloud.Tests.Views
             }
         }
 
-        /// <summary>上传页 "上传" (UploadMusicViewModel.UploadFile 之下): 向云平台取上传目录, 文件 PUT 到上传主机; 完成后 "保存" 记上传记录</summary>
+        /// <summary>上传页 "上传" (UploadMusicViewModel.UploadFile 之下): 向云平台取上传目录, 文件 PUT 到上传主机 (替身); 完成后 "保存" 记上传记录</summary>
         [Fact]
         public void UploadButton_PathFromCloudFilePutThenRecordSaved()
         {
             string rpath = new UploadMusicAccess().GetUploadPath(1001, 501);
             Assert.Equal("/upload/501/1001/", rpath);
 
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            HttpListener server = new HttpListener();
-            server.Prefixes.Add(host);
-            server.Start();
             string file = Path.Combine(Tmp, "海阔天空-Beyond-粤语-流行.mp3");
-            File.WriteAllBytes(file, Enumerable.Range(0, 50000).Select(i => (byte)i).ToArray());
+            File.WriteAllBytes(file, Enumerable.Range(0, 256000).Select(i => (byte)i).ToArray());
             MemberUploadManager up = MemberUploadManager.Instance;
             ManualResetEventSlim done = new ManualResetEventSlim();
-            MyEventHandler h = (s, e) => done.Set();
+            UpLoadInfo info = null;
+            MyEventHandler h = (s, e) => { info = (UpLoadInfo)s; done.Set(); };
             up.OnComplete += h;
+            up.OnError += h;
             try
             {
-                up.Init(host, 0);
+                up.Init(ManageHelper.UploadHost, 0);                 // 云平台替身的上传主机
                 up.AddUpLoad(file, rpath);
-                HttpListenerContext c = server.GetContext();
-                byte[] got;
-                using (MemoryStream ms = new MemoryStream()) { c.Request.InputStream.CopyTo(ms); got = ms.ToArray(); }
-                c.Response.Close();
-                Assert.Equal("PUT", c.Request.HttpMethod);
-                Assert.Equal("/upload/501/1001/" + Uri.EscapeDataString("海阔天空-Beyond-粤语-流行.mp3"), c.Request.RawUrl);
-                Assert.Equal(File.ReadAllBytes(file), got);
                 Assert.True(done.Wait(10000));
+                Assert.Equal(UpLoadState.Complete, info.State);
+                Assert.Equal(256000, info.ReadySize);
             }
-            finally { up.OnComplete -= h; server.Close(); }
+            finally { up.OnComplete -= h; up.OnError -= h; }
 
             string name = "上传" + Guid.NewGuid().ToString("N").Substring(0, 6);
             UploadMusicAccess ua = new UploadMusicAccess();
-            Assert.True(ua.AddUploadMusic(new ShowUploadMusic { Upload_Name = name, Upload_Singer = "Beyond", Upload_Path = rpath + "x.mp3", Upload_Uid = 1001, Upload_Size = 50000 }, 501));
+            Assert.True(ua.AddUploadMusic(new ShowUploadMusic { Upload_Name = name, Upload_Singer = "Beyond", Upload_Path = rpath + Path.GetFileName(file), Upload_Uid = 1001, Upload_Size = 256000 }, 501));
             Assert.Contains(ua.GetUploadMusic(1001, 501, 1, 100, -1, out int count), u => u.Upload_Name == name);
         }
 

@@ -25,6 +25,7 @@ namespace Cloud.Tests.DataAccess
             EndPoint.OpenAddress = uri.Replace("http", "https") + "OpenService.aspx";
             EndPoint.MusicAddress = uri + "MusicService.aspx";
             EndPoint.AppUpdateAddress = uri + "AppUpdateService.aspx";
+            EndPoint.SingerAddress = uri + "SingerService.aspx";
         }
 
         static LoginInfo Login(string password, out int code, out string msg)
@@ -59,6 +60,23 @@ namespace Cloud.Tests.DataAccess
             Assert.Single(page);
             Assert.Equal("Beyond", page[0].Music_SingerName);
             Assert.Contains(page[0].Music_No, new[] { "1000004", "1000005" });
+        }
+
+        /// <summary>搜索框提示 (getkeywordlist): 含关键词的歌名与歌星名</summary>
+        [Fact]
+        public void GetKeyWordList_NamesSongsAndSingersWithKeyword()
+        {
+            var names = new MusicAccess().GetKeyWordList("guang", 0, 501, 1001).Select(k => k.SearchText).OrderBy(n => n);
+            Assert.Equal(new[] { "光辉岁月", "广岛之恋", "光良" }.OrderBy(n => n), names);
+        }
+
+        /// <summary>歌星页 (getsingerlist_new): 按类别筛选后分页, total 为全部条数</summary>
+        [Fact]
+        public void GetSinger_TypeAndPage_PagesMatches()
+        {
+            var page = new SingerAccess().Karaok_GetSinger(2, 2, "", "港台男歌星", 0, out int count);
+            Assert.Equal(4, count);
+            Assert.Equal(new[] { "光良", "张洪量" }, page.Select(x => x.Singer_Name));
         }
 
         [Fact]

@@ -190,6 +190,16 @@ namespace Cloud.Tests.DataAccess
             Assert.False(a.GetMusicRecordList().ContainsKey("6000003"));
         }
 
+        /// <summary>点播系统版本 (sp_ReadNewKaraokVersion, 库中 5.0.1.2) 与所需版本比较</summary>
+        [Fact]
+        public void IIS_KaraokVersionReadAndCompared()
+        {
+            var a = new IISAccess();
+            Assert.Equal("5.0.1.2", a.ShowKaraokVer("0"));
+            Assert.True(a.GetKaraokVersions("5.0.1.2", false));
+            Assert.False(a.GetKaraokVersions("5.0.2.0", true));
+        }
+
         [Fact]
         public void IIS_AlwayDownQueuesSurviveRestartExceptRequests()
         {
