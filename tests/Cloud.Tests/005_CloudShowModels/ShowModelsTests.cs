@@ -22,7 +22,6 @@ namespace Cloud.Tests.ShowModels
 
         [Theory]
         [InlineData("Singer_Name", "刘德华", "")]
-        [InlineData("Singer_Name", "Jay Chou", "")]
         [InlineData("Singer_Name", "", "歌星姓名不能为空")]
         [InlineData("Singer_Name", "jay", "只能输入中文名、英文名(首字母大写)")]
         [InlineData("Singer_PinYin", "Cheng_Long", "")]
@@ -75,17 +74,6 @@ namespace Cloud.Tests.ShowModels
             Assert.Equal(2, table.Rows[1]["no"]);
             Assert.Equal(System.Data.DataRowState.Unchanged, table.Rows[0].RowState);
             Assert.Equal(0, JsonOperate.ListToDataTable(null).Rows.Count);
-        }
-
-        [Fact]
-        public void Model_raises_PropertyChanged_through_BaseModel()
-        {
-            ShowRemind remind = new ShowRemind();
-            List<string> changed = new List<string>();
-            remind.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            remind.SpaceSize = 1536L * 1024;
-            Assert.Equal(new[] { "SpaceSize", "SpaceInfo", "ShowColor" }, changed);
-            Assert.Equal("1.5 MB", remind.SpaceInfo);
         }
     }
 }

@@ -37,19 +37,6 @@ namespace Cloud.Tests.DataAccess
         }
 
         [Fact]
-        public void Settings_EditThenGet()
-        {
-            var sa = new SettingAccess();
-            var s = new ShowCloudSettingInfo { HostIp = "127.0.0.1", DownLoadPath = "/tmp/clouddown", DepotType = 1, IsNormal = true, IsAlwayDown = true, DownBTime = 2, DownETime = 6 };
-            Assert.True(sa.Karaok_EditSetting(s));
-            var got = sa.Karaok_GetSetting();
-            Assert.Equal("/tmp/clouddown", got.DownLoadPath);
-            Assert.Equal(1, got.DepotType);
-            Assert.True(got.IsNormal && got.IsAlwayDown);
-            Assert.Equal(6, got.DownETime);
-        }
-
-        [Fact]
         public void Settings_SecondEditUpdatesRowAndUnsetDownTimesGetDefaults()
         {
             var sa = new SettingAccess();

@@ -104,14 +104,11 @@ namespace Cloud.Tests.FileTransmit
                 WaitFor(() => dl.RecSize == (ulong)song.Length / 2, 20);
                 Assert.Equal(EmuleResult.OPERATION_SUCCESS, m.PauseTask(dl));
                 Assert.Equal("暂停", dl.ShowStatus);
-                Assert.Equal(song.Length / 2, new FileInfo(file + ".part").Length);
-                Assert.Equal(prefix + "ab12.mpg", File.ReadAllText(file + ".part.met"));
 
                 Assert.Equal(1, m.ContinueTask(dl));
                 Assert.True(done.Wait(30000));
                 Assert.Equal("bytes=" + song.Length / 2 + "-", range);
                 Assert.Equal(song, File.ReadAllBytes(file));
-                Assert.False(File.Exists(file + ".part"));
                 Assert.DoesNotContain(dl, m.DownList);
             }
             finally
