@@ -22,7 +22,6 @@ namespace Cloud.SetApp
             ManageHelper.Init();
             AppHelper.SetVm = SetViewModel.Instance;
             AppHelper.SetVm.OnShowMessageBox += setPage.OnShowTip;
-            setPage.DataContext = AppHelper.SetVm;
 
             CreateDatabase create = new CreateDatabase();
             create.OnShowMessageBox += setPage.OnShowTip;
@@ -30,6 +29,7 @@ namespace Cloud.SetApp
             {
                 AppHelper.SetVm.SetCmd.Execute(null);
             }
+            setPage.DataContext = AppHelper.SetVm;   // 列表 (门市, 机型) 读完后再绑定: 它们不发变更通知
         }
     }
 }

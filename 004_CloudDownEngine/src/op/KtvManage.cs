@@ -82,9 +82,7 @@ namespace Cloud.DownEngine.op
             int IntervalTime = 50;      //累计时间
             // Until the first fetch succeeds, the counter starts at 50, so the first status round
             // runs about 10 seconds after start rather than 60.
-            var clientversion = "";
-            try { clientversion = FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "CloudClient.exe").FileVersion; }
-            catch (Exception ex) { ClassLoger.Error("CloudEngine", "KtvManage.refstatus()" + ex.Message); }
+            var clientversion = FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + "CloudClient.exe").FileVersion;
             while (IsWork)
             {
                 IntervalTime++;

@@ -73,10 +73,13 @@ begin
          order by f.FileServer_ID separator '')
   into v_cols
   from FileServers f;
-  execute immediate concat('select t.*',
+  set @downhis_sql = concat('select t.*',
     if(pageindex > 1, ', row_number() over (order by t.DownTime desc, t.id desc) as RowNo', ''),
     ifnull(v_cols, ''),
     ' from tmp_downhis t order by t.DownTime desc, t.id desc limit ', v_skip, ', ', greatest(pagesize, 0));
+  prepare downhis_stmt from @downhis_sql;
+  execute downhis_stmt;
+  deallocate prepare downhis_stmt;
   select count(*) as Record from tmp_downhis;
   drop temporary table tmp_downhis;
 end

@@ -101,7 +101,7 @@ namespace Cloud.Tests.ViewsService
             Assert.Equal(new object[] { "http://127.0.0.1:21456/" + dir.TrimEnd('/') + "/SongSetup.exe", "4.0.0.0" },
                 Rows("select url, version from Cloud_SongVersion")[0].ItemArray);
 
-            File.Copy(Path.Combine(dir, "CloudDebug.exe"), client);               // 装了 0.0.0.0 版的客户端
+            File.Copy(Path.Combine(dir, "CloudDebug.exe"), client);               // 装了 5.0.0.0 版的客户端
             try
             {
                 DetectUpdateViewModel.Instance.StartDetect();

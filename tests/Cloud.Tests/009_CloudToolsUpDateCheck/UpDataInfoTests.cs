@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Cloud.DataAccess;
 using Cloud.ShowModels;
 using Cloud.Tools.UpDateCheck;
@@ -25,12 +27,23 @@ namespace Cloud.Tests.UpDateCheck
         public void CheckUpData_CloudVersion_InstalledAtMinimumGetsFileDownload()
         {
             ManageHelper.Init();
-            AppVersion v = new AppUpdateAccess().GetVersion("5.0.0.0");
-            UpDataInfo info = Init("5.0.0.0", v);
-            Assert.Equal("V5.0.1.0", info.ShowNewVer);
-            Assert.Equal(CloudDownType.DOWNFILE, info.DownType);
-            Assert.Equal(CloudUpDateType.STARTSET, info.OpenType);
-            Assert.EndsWith("CloudClient_5.0.1.0.zip", info.PackUrl);
+            string dir = AppDomain.CurrentDomain.BaseDirectory, client = Path.Combine(dir, "CloudClient.exe");
+            File.Copy(Path.Combine(dir, "CloudUpDate.exe"), client, true);        // 同一构建的程序: 版本同客户端
+            try
+            {
+                string current = new UpDataInfo().CurrentVersion;                   // 本机 CloudClient.exe 的文件版本
+                Assert.Equal("5.0.0.0", current);
+                AppVersion v = new AppUpdateAccess().GetVersion(current);
+                UpDataInfo info = Init(current, v);
+                Assert.Equal("V5.0.1.0", info.ShowNewVer);
+                Assert.Equal(CloudDownType.DOWNFILE, info.DownType);
+                Assert.Equal(CloudUpDateType.STARTSET, info.OpenType);
+                Assert.EndsWith("CloudClient_5.0.1.0.zip", info.PackUrl);
+            }
+            finally
+            {
+                File.Delete(client);
+            }
         }
 
         [Fact]
