@@ -71,6 +71,15 @@ namespace Cloud.DownEngine.op
 							{
 								_file_dict = new Dictionary<int, List<FileServer>>();
 							}
+							var mainid = LoginAPI.Ins.getmaingroup();
+							if (mainid > 0)
+							{
+								MainGroupID = mainid;
+							}
+							else
+							{
+								ClassLoger.Error("CloudEngine", "DownEngine:ServerDisk()_没有获取得主组ID");
+							}
 							var fs_dict_temp = LoginAPI.Ins.getfileservers();
 							if (fs_dict_temp != null && fs_dict_temp.Count > 0)
 							{
@@ -85,15 +94,6 @@ namespace Cloud.DownEngine.op
 								// requested on this pass.
 								count = 30 * 60 - 5;//重置时限
 								ClassLoger.Error("CloudEngine", "DownEngine:ServerDisk()_没有获取组列表");
-							}
-							var mainid = LoginAPI.Ins.getmaingroup();
-							if (mainid > 0)
-							{
-								MainGroupID = mainid;
-							}
-							else
-							{
-								ClassLoger.Error("CloudEngine", "DownEngine:ServerDisk()_没有获取得主组ID");
 							}
 						}
 						catch (Exception ex)

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Cloud.DataAccess;
@@ -8,6 +10,7 @@ using Cloud.DownEngine;
 using Cloud.DownEngine.DownManage;
 using Cloud.DownEngine.op;
 using Cloud.FileTransmit.DownManage;
+using Cloud.Tests.IISServices;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Cloud.ViewModes;
@@ -148,6 +151,29 @@ namespace Cloud.Tests.DownEngine
             SettingCheck.Ins.ReadSetting(false);
             Assert.True(SettingCheck.Ins.IsStop);       // 跨午夜, 只缺这一小时
             Assert.False(SettingCheck.Ins.IsDownStop);  // 起止相同: 全天
+        }
+
+        [Fact]
+        public void ServerDisk_GroupsAndMainGroupOnOnePass_SelectDiskChoosesTheMainDisk()
+        {
+            // 006 的 21452 答组 (127.0.0.1, 主组 1); 点播盒替身 8888 答其磁盘 /video/disk-01
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            AppDomain domain = AppDomain.CreateDomain("iis-engine", null, new AppDomainSetup { ApplicationBase = baseDir, ConfigurationFile = baseDir + "CloudIISService.exe.config" });
+            UserHost host = (UserHost)domain.CreateInstanceAndUnwrap(typeof(UserHost).Assembly.FullName, typeof(UserHost).FullName);
+            host.Start();
+            ServerDisk.Ins.start();
+            try
+            {
+                // 如 SelectDisk: 组一出现就选盘
+                Assert.True(SpinWait.SpinUntil(() => ServerDisk.Ins.File_Dict != null && ServerDisk.Ins.File_Dict.Count > 0, 30000));
+                SettingCheck.Ins.GetMainDisc();
+                Assert.Equal(new[] { "/video/disk-01" }, (List<string>)typeof(SettingCheck).GetField("maindisclist", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SettingCheck.Ins));
+            }
+            finally
+            {
+                ServerDisk.Ins.stop();
+                host.Stop();
+            }
         }
     }
 }
