@@ -474,14 +474,14 @@ namespace Cloud.Nginx
                         {
                             if (aSrvInfo.AppHandleExt[i] == "shell")
                             {
-                                ps.StartInfo.FileName = aSrvInfo.wwwroot + filearg[0].Remove(0, 1);
+                                ps.StartInfo.FileName = Path.Combine(aSrvInfo.wwwroot, filearg[0].Remove(0, 1));
                                 ps.StartInfo.Arguments = filearg[1];
                                 break;
                             }
                             else
                             {
                                 ps.StartInfo.FileName = aSrvInfo.AppHandleExt[i];
-                                ps.StartInfo.Arguments = aSrvInfo.wwwroot + filearg[0].Remove(0, 1) + " " + filearg[1];
+                                ps.StartInfo.Arguments = Path.Combine(aSrvInfo.wwwroot, filearg[0].Remove(0, 1)) + " " + filearg[1];
                                 break;
                             }
                         }
@@ -491,7 +491,7 @@ namespace Cloud.Nginx
                 }
                 else
                 {
-                    ps.StartInfo.FileName = aSrvInfo.wwwroot + filearg[0].Remove(0, 1);
+                    ps.StartInfo.FileName = Path.Combine(aSrvInfo.wwwroot, filearg[0].Remove(0, 1));
                     ps.StartInfo.Arguments = filearg[1];
                 }
 

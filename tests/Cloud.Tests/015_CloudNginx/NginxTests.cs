@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -43,6 +44,8 @@ namespace Cloud.Tests.Nginx
             File.WriteAllText(Path.Combine(Root, "www", "8001234.mpg"), "hello ktv song");
             File.WriteAllText(Path.Combine(Root, "www", "wrong.html"), "wrong request page");
             File.WriteAllText(Path.Combine(Root, "secret.txt"), "secret");
+            File.WriteAllText(Path.Combine(Root, "www", "hello.cgi"), "#!/bin/sh\necho \"cgi says $1\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(Root, "www", "hello.cgi")).WaitForExit();
             AppDomainSetup setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar };
             AppDomain domain = AppDomain.CreateDomain("nginx", null, setup);
             Host = (NginxHost)domain.CreateInstanceAndUnwrap(typeof(NginxHost).Assembly.FullName, typeof(NginxHost).FullName);
@@ -113,6 +116,15 @@ namespace Cloud.Tests.Nginx
             Assert.StartsWith("HTTP/1.1 302 Found\r\n", r);
             Assert.Contains("Location: http://" + EndPoint + "/wrong.html\r\n", r);
             Assert.EndsWith("\r\n\r\nwrong request page", r);
+        }
+
+        [Fact]
+        public void Cgi_script_in_the_folder_answers_its_output()
+        {
+            string r = Exchange("GET /hello.cgi?x=1 HTTP/1.1")[0];
+            Assert.StartsWith("HTTP/1.1 200 OK\r\n", r);
+            Assert.Contains("Content-Type: text/html\r\n", r);
+            Assert.EndsWith("\r\n\r\ncgi says x=1\n", r);
         }
     }
 }
