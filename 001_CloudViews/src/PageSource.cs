@@ -5,7 +5,7 @@ using System.Linq;
 namespace Cloud.Views
 {
     /// <summary>
-    /// 主窗口各框架 (mainf/mainD/mainU/mainT/mainR) 的页: 按页的文件名 (不分大小写) 建页并缓存, 同一名字返回同一页对象
+    /// 主窗口各框架 (mainf/mainD/mainU/mainT/mainR) 的页: 按页的文件名 (不分大小写) 建页并缓存, 同一名字返回同一页对象 (DownHis 除外, 每次新建)
     /// (MainWindow.LoginOut 按引用比较). 带参数时 (优先曲目页的 MusicStateList.LoadNumber), 参数与缓存的页建立时不同则重建该页
     /// </summary>
     public static class PageSource
@@ -16,6 +16,10 @@ namespace Cloud.Views
         public static object Convert(string xaml, params object[] args)
         {
             string key = xaml.ToLower();
+            if (key == "downhis.xaml")
+            {
+                return Create(key);     // mainD 与 mainU 两个框架都显示它, 一个元素只能有一个父元素, 故每次新建
+            }
             object page;
             object[] old;
             bool rebuild = args != null && args.Length > 0 && (!_args.TryGetValue(key, out old) || !old.SequenceEqual(args));

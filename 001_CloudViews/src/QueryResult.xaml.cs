@@ -38,6 +38,7 @@ namespace Cloud.Views
         private void AnsyLoadDel()
         {
             this.DataContext = vm;
+            SetPage(vm.PageCount, vm.PageSize); // 第一次搜索可能在接上 LoadComplete 之前已查完
         }
 
         private void vm_LoadComplete(object sender, CustomEventArgs<int> e)

@@ -2,6 +2,7 @@
 // NuGet 上没有). 只有 001 MainWindow 用到的成员: 一个可编辑的 ComboBox; 每次输入文字时把输入记入 SearchText
 // 并发出 Populating, 调用方填好 ItemsSource 后调 PopulateComplete() 打开下拉列表.
 // FilterMode 只有 None (原样显示 ItemsSource); IsTextCompletionEnabled 为输入时是否自动补全 (ComboBox 的 IsTextSearchEnabled).
+// 下拉项显示的文字由 ComboBox 的 DisplayMemberPath 指定.
 using System.Windows.Controls.Primitives;
 
 namespace System.Windows.Controls
@@ -58,7 +59,10 @@ namespace System.Windows.Controls
 
         private string GetItemText(object item)
         {
-            return item == null ? "" : item.ToString();
+            if (item == null)
+                return "";
+            // 同 ComboBox 选中时写入 Text 的文字: 设了 DisplayMemberPath 时取该属性
+            return string.IsNullOrEmpty(DisplayMemberPath) ? item.ToString() : Convert.ToString(item.GetType().GetProperty(DisplayMemberPath).GetValue(item, null));
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using Cloud.CustomerControl;
 namespace Cloud.Views.Pager
 {
     /// <summary>
-    /// 列表页下方的页码: setPagePara 设每页条数、总条数与当前页; 首页/上一页/下一页/末页发出 EventPaging (新页码, 由页面检查范围)
+    /// 列表页下方的页码: setPagePara 设每页条数、总条数与当前页; 首页/上一页/下一页/末页发出 EventPaging (新页码, 只在 1..PageCount 之内)
     /// </summary>
     public partial class UCPager1 : UserControl
     {
@@ -46,10 +46,10 @@ namespace Cloud.Views.Pager
             {
                 pager.PageIndex = index;
                 Show();
-            }
-            if (EventPaging != null)
-            {
-                EventPaging(this, new EventPagingArg(index));
+                if (EventPaging != null)
+                {
+                    EventPaging(this, new EventPagingArg(index));
+                }
             }
         }
     }

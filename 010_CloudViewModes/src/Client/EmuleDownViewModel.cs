@@ -136,6 +136,7 @@ namespace Cloud.ViewModes.Client
             try
             {
                 _dal.Update(args.MusicInfo.MusicNo, args.MusicInfo.ID, 1);
+                args.MusicInfo.MusicPath = System.IO.Path.Combine(args.SavePath, args.MusicInfo.MusicNo);
                 if (args.MusicInfo.FileType == "0")
                 {
                     _musicaccess.AddMedias(ValidHelper.ToStr(args.MusicInfo.MusicID), ClientSettingHelper.Setting.DepotType, Global.Instance.StoreId, Global.Instance.UID,
@@ -149,7 +150,7 @@ namespace Cloud.ViewModes.Client
         }
 
         /// <summary>
-        /// 启动时把未下完的下载记录 (Cloud_DownFile, MusicType 0) 装回下载队列; 返回装入的个数
+        /// 启动时把未下完的下载记录 (Cloud_DownFile, MusicType 0) 以暂停装回下载队列 (全部开始时开始); 返回装入的个数
         /// </summary>
         public object Load()
         {
@@ -160,7 +161,9 @@ namespace Cloud.ViewModes.Client
                 {
                     if (!DownLoadManage.Instance.DownAbsDict.Values.Any(a => a.MusicInfo.ID == item.id))
                     {
-                        DownLoadManage.Instance.LoadTask(GetLoader(item), DownLoadManage.Instance.AppType);
+                        DownLoaderAbs dl = GetLoader(item);
+                        dl.Tstatus = EPartFileStatus.PS_PAUSED;
+                        DownLoadManage.Instance.LoadTask(dl, DownLoadManage.Instance.AppType);
                         n++;
                     }
                 }

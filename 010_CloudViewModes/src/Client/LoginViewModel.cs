@@ -89,6 +89,7 @@ namespace Cloud.ViewModes.Client
             if (li != null && li.storeid > 0)
             {
                 LoginAPI.Ins.Login_Client(li);
+                Global.Instance.IsLogin = true;
                 LoginAPI.Ins.Login(li);
                 ok = true;
                 Message = "";

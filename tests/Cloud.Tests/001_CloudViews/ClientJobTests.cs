@@ -46,6 +46,7 @@ namespace Cloud.Tests.Views
             SignIn();
             Assert.Equal(new[] { 501, -1 }, new[] { Global.Instance.StoreId, Global.Instance.MealType }); // 替身不给套餐
             Assert.False(string.IsNullOrEmpty(UserValidateInfo.ValidInfo.validkey));
+            Assert.True(Global.Instance.IsLogin);
             new LoginViewModel().LogOutCmd.Execute(true);
             Assert.Equal(new[] { 0, 0 }, new[] { Global.Instance.UID, Global.Instance.StoreId });
         }
@@ -111,11 +112,12 @@ namespace Cloud.Tests.Views
                 Assert.True(done.Wait(30000));                     // StartEngine 先接上完成事件, 故记录已记完成
                 Assert.True(new FileInfo(Path.Combine(Tmp, "1000005.ts")).Length > 0);
                 Assert.Contains(new DownAccess().GetDownList(1), d => d.musicno == "1000005");
+                Assert.Equal(Path.Combine(Tmp, "1000005"), DataBaseCommon.Int.GetSingle("select Music_DownPath from Cloud_Music where Music_No=@no", new MySql.Data.MySqlClient.MySqlParameter("@no", 1000005))); // 曲库记下的歌曲路径
             }
             finally { m.OnDownComplete -= h; }
         }
 
-        /// <summary>启动第 4 步 (EmuleDownViewModel.Load): 未下完的下载记录装回下载队列 (不开始), 已在队列里的不重复装</summary>
+        /// <summary>启动第 4 步 (EmuleDownViewModel.Load): 未下完的下载记录以暂停装回下载队列 (全部开始时才开始), 已在队列里的不重复装</summary>
         [Fact]
         public void Startup_LoadPutsPendingDownloadRecordsBackInQueue()
         {
@@ -128,6 +130,7 @@ namespace Cloud.Tests.Views
             {
                 Assert.True((int)EmuleDownViewModel.Instance.Load() >= 1);
                 Assert.Equal(id, DownLoadManage.Instance.DownAbsDict[musicid + "_0"].MusicInfo.ID);
+                Assert.Equal(Cloud.FileTransmit.EmuleDownLoad.EPartFileStatus.PS_PAUSED, DownLoadManage.Instance.DownAbsDict[musicid + "_0"].Tstatus); // 记录里是 0 (正在下载)
                 int queued = DownLoadManage.Instance.DownList.Count;
                 EmuleDownViewModel.Instance.Load();
                 Assert.Equal(queued, DownLoadManage.Instance.DownList.Count);
