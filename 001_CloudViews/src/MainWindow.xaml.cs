@@ -1205,7 +1205,7 @@ namespace Cloud.Views
                     {
                         try
                         {
-                            string str = MemoryUser.FilePath + "\\CloudUpDate.exe";
+                            string str = MemoryUser.FilePath + "CloudUpDate.exe";
                             if (System.IO.File.Exists(str))
                             {
                                 System.Diagnostics.Process.Start(str);

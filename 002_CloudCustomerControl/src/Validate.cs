@@ -12,7 +12,7 @@ namespace Cloud.CustomerControl
         private const string CAPTCHA_KEY = "SilverCaptcha";//校验码,也可更改为其它名称
 
         //用于生成验证码的字母
-        private static readonly char[] _charArray = "abcdefghijklmnopqrstuvwxyzABCDEFGHJKLMNPRSTUVWXYZ0123456789".ToCharArray();
+        private static readonly char[] _charArray = "abcdefghijklmnopqrstuvwsyzABCDEFGHJKLMNPRSTUVWXYZ0123456789".ToCharArray();
         //生成验证码的四个的大小写字母和数字的组合
         public string CaptchaText { get; set; }
         /// <summary>

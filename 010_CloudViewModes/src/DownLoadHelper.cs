@@ -107,17 +107,6 @@ namespace Cloud.ViewModes
                         // in the engine (2).
                         if (DownLoad(item, true) == 1)
                         {
-                            MarkLists(item, type, ref newcont, ref replacecount, ref sortcount);
-                        }
-                    }
-                }
-                catch { }
-            }
-            return 1;
-        }
-        // 列表页 (WPF 类型的 ViewModel) 的标记单独成方法: Mono 编译 DownLoad 时不载入它们, 下载门槛在 Mono 下也能运行
-        private void MarkLists(ShowMusic item, int type, ref int newcont, ref int replacecount, ref int sortcount)
-        {
                             if (type == 0 || type == -2)
                             {
                                 if (item.OldOperation == "0")
@@ -167,6 +156,12 @@ namespace Cloud.ViewModes
 
                                 }
                             }
+                        }
+                    }
+                }
+                catch { }
+            }
+            return 1;
         }
         /// <summary>
         /// 音乐下载

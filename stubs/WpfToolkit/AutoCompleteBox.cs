@@ -20,8 +20,6 @@ namespace System.Windows.Controls
         }
 
         public string Parameter { get; private set; }
-
-        public bool Cancel { get; set; }
     }
 
     public delegate void PopulatingEventHandler(object sender, PopulatingEventArgs e);

@@ -3,7 +3,7 @@ using Cloud.Foundations;
 namespace Cloud.ViewModes.Client
 {
     /// <summary>
-    /// 主窗口状态栏的下载总速度: 引擎推来的速度与客户端自己的速度之和
+    /// 主窗口状态栏的下载总速度: 引擎 (21453 donwCurrentStatus) 推来的速度
     /// </summary>
     public class MusicDownStateViewModel : ViewModelBase
     {
@@ -20,9 +20,6 @@ namespace Cloud.ViewModes.Client
             }
         }
 
-        private double _engineRate;
-        private double _clientRate;
-
         /// <summary>
         /// 窗口关闭后不再更新
         /// </summary>
@@ -36,7 +33,7 @@ namespace Cloud.ViewModes.Client
         }
 
         /// <summary>
-        /// 更新速度; isclient: true 为客户端自己的下载速度, false 为引擎推来的
+        /// 更新速度 (调用方只有引擎推来的速度, isclient 为 false)
         /// </summary>
         public void UpData(double rate, bool isclient)
         {
@@ -44,15 +41,7 @@ namespace Cloud.ViewModes.Client
             {
                 return;
             }
-            if (isclient)
-            {
-                _clientRate = rate;
-            }
-            else
-            {
-                _engineRate = rate;
-            }
-            DownLoadTotalRate = _engineRate + _clientRate;
+            DownLoadTotalRate = rate;
         }
     }
 }

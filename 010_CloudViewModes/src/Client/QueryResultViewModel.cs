@@ -12,7 +12,7 @@ namespace Cloud.ViewModes.Client
 {
     /// <summary>
     /// 搜索结果 (001 QueryResult 页; 主窗口搜索框、歌星页的歌星名与头像): 按关键字分页查云曲库
-    /// (MusicAccess.GetMusicInfo, op=getmusiclist), 再按 BTime (更新时间晚于它) 与 Status (-1 全部, 否则 Operation) 筛选本页
+    /// (MusicAccess.GetMusicInfo, op=getmusiclist)
     /// </summary>
     public class QueryResultViewModel : ViewModelBase
     {
@@ -35,12 +35,13 @@ namespace Cloud.ViewModes.Client
         {
             PageIndex = 1;
             PageSize = 20;
-            Status = -1;
-            BTime = new DateTime(1970, 1, 1);
         }
 
         public string KeyWord { get; set; }
 
+        /// <summary>
+        /// 主窗口搜索时设为不筛选的值 (1970-1-1 与 -1), 查询不用它们
+        /// </summary>
         public DateTime BTime { get; set; }
 
         public int Status { get; set; }
@@ -109,10 +110,7 @@ namespace Cloud.ViewModes.Client
                     // 与曲库页相同: 下载队列里的为 "4"
                     m.Operation = DownLoadManage.Instance.DownDict.Keys.Contains(m.Music_No + "_0") ? "4" : "0";
                     m.OldOperation = "0";
-                    if (ValidHelper.TryToDateTime(m.Music_LastVersionDate) > BTime && (Status == -1 || ValidHelper.ToStr(Status) == m.Operation))
-                    {
-                        result.Add(m);
-                    }
+                    result.Add(m);
                 }
             }
             catch (Exception ex)

@@ -38,7 +38,6 @@ namespace Cloud.ViewModes.Client
         private UpLoadState _ustate;
         private RelayCommand _stopUploadCommand;
         public event UpLoadComplete UploadCompleteEvent;
-        public event EventHandler<TipArgs> OnShowTip;
 
         public static UploadMusicViewModel Instance
         {
@@ -262,8 +261,6 @@ namespace Cloud.ViewModes.Client
 
         void Instance_OnError(object sender, MyEventArgs e)
         {
-            if (OnShowTip != null)
-                OnShowTip(this, new TipArgs { Meg = "上传失败:" + (e.Error == null ? "" : e.Error.Message), Res = false });
         }
 
         void Instance_OnUpLoadData(object sender, UpLoadArgs e)

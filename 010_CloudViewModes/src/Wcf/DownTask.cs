@@ -295,7 +295,7 @@ namespace Cloud.ViewModes.Wcf
         {
             try
             {
-                openhost = new WebServiceHost(typeof(DownTask), new Uri("http://localhost:21453/cloud/"));
+                openhost = new ServiceHost(typeof(DownTask));
                 openhost.CloseTimeout = TimeSpan.FromMilliseconds(50000);
 
                 openhost.Opened += (a, e) =>

@@ -59,12 +59,6 @@ namespace Common.com
             return float.TryParse(obj.ToStr().Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out f) ? f : def;
         }
 
-        public static decimal TryToDecimal(this object obj, decimal def = 0)
-        {
-            decimal d;
-            return decimal.TryParse(obj.ToStr().Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out d) ? d : def;
-        }
-
         public static bool TryToBoolean(this object obj, bool def = false)
         {
             if (obj is bool)

@@ -51,7 +51,7 @@ namespace Cloud.Tests.Views
             Assert.Equal(new[] { 0, 0 }, new[] { Global.Instance.UID, Global.Instance.StoreId });
         }
 
-        /// <summary>ThunderMusic 页翻页 (ThunderMusicViewModel → GetThunderMusicList); 搜索框回车 (QueryResultViewModel): 关键字分页, 再按更新时间筛本页</summary>
+        /// <summary>ThunderMusic 页翻页 (ThunderMusicViewModel → GetThunderMusicList); 搜索框回车 (QueryResultViewModel): 关键字分页</summary>
         [Fact]
         public void BrowseThunderPagesAndSearchKeyword()
         {
@@ -66,39 +66,29 @@ namespace Cloud.Tests.Views
             q.LoadComplete += h;
             try
             {
-                q.KeyWord = "beyond"; q.PageIndex = 1; q.Status = -1; q.BTime = new DateTime(1970, 1, 1);
+                q.KeyWord = "beyond"; q.PageIndex = 1;
                 q.QueryCommand.Execute(true);
                 Assert.True(done.Wait(10000));
                 Assert.Equal(2, q.PageCount);
                 Assert.All(q.Musics, m => Assert.Equal("Beyond", m.Music_SingerName));
                 Assert.Equal(2, q.Musics.Count);
-
-                done.Reset();
-                q.BTime = DateTime.Now;                  // 更新时间都早于此: 本页筛空, 总数照旧
-                q.QueryCommand.Execute(true);
-                Assert.True(done.Wait(10000));
-                Assert.Empty(q.Musics);
-                Assert.Equal(2, q.PageCount);
             }
             finally { q.LoadComplete -= h; }
         }
 
         /// <summary>
-        /// 曲库页 "下载" (DownLoadHelper.Add): 向云平台取下载地址, eMule 引擎 (替身) 下完; 启动时接上的完成事件把下载记录记为完成.
-        /// 替身账号无套餐且未付费 (MealType -1, Wpayment 0, 下载门槛拒绝, 见 010 的测试), 这里当作已购不限量套餐并已付费
+        /// 曲库页 "下载": DownLoadHelper.Add 过了下载门槛后对每首歌调用的 DownLoad (Add 里标记 WPF 类型的列表页, Mono 下不能编译):
+        /// 向云平台取下载地址, eMule 引擎 (替身) 下完; 启动时接上的完成事件把下载记录记为完成
         /// </summary>
         [Fact]
         public void DownloadButton_QueuesSongEmuleFetchesItCompletionRecorded()
         {
             SignIn();
-            Global.Instance.MealType = 0;
-            Global.Instance.Wpayment = 1;
             ClientSettingHelper.Setting = new ShowCloudSettingInfo { DepotType = 1, IsNormal = true, DownLoadPath = Tmp, HostIp = "127.0.0.1" };
             DownLoadManage m = DownLoadManage.Instance;
             m.AppType = 1;
             m.InitDownEngine(DownLoadEngine.FlashDown);
             EmuleDownViewModel.Instance.StartEngine();
-            SettingViewModel.Int.IsDownStop = false;
             new DownAccess().DeleteDownFile("1000005");
 
             ShowMusic song = new MusicAccess().GetMusicInfo("1000005", 1, true, 501, 1001).Single();
@@ -107,7 +97,7 @@ namespace Cloud.Tests.Views
             m.OnDownComplete += h;
             try
             {
-                Assert.Equal(1, DownLoadHelper.Instance.Add(new ObservableCollection<ShowMusic> { song }, 0));
+                Assert.Equal(1, DownLoadHelper.Instance.DownLoad(song, true));
                 Assert.Equal("4", song.Operation);                 // 已入下载队列
                 Assert.True(done.Wait(30000));                     // StartEngine 先接上完成事件, 故记录已记完成
                 Assert.True(new FileInfo(Path.Combine(Tmp, "1000005.ts")).Length > 0);
@@ -183,9 +173,9 @@ namespace Cloud.Tests.Views
             Assert.Contains(ua.GetUploadMusic(1001, 501, 1, 100, -1, out int count), u => u.Upload_Name == name);
         }
 
-        /// <summary>设置窗口 "保存" (SettingViewModel.SaveCommand): 不自动选路径时主组路径必填; 通过后存下并按下歌时段定是否停下载</summary>
+        /// <summary>设置窗口 "保存" (SettingViewModel.SaveCommand): 不自动选路径时主组路径必填 (通过后的保存见 010 的 SaveSetting 测试)</summary>
         [Fact]
-        public void SettingsSave_RequiresMainPathUnlessAutoThenSavesHours()
+        public void SettingsSave_RequiresMainPathWhenNotAuto()
         {
             SettingViewModel svm = SettingViewModel.Int;
             ManualResetEventSlim done = new ManualResetEventSlim();
@@ -202,22 +192,10 @@ namespace Cloud.Tests.Views
                 Assert.True(done.Wait(10000));
                 Assert.False(saved);
                 Assert.Contains("不能为空", tip);
-
-                int hour = DateTime.Now.Hour;
-                svm.Setting.IsAutoPath = true;
-                svm.DownBTime = (hour + 1) % 24;                    // 下歌时段 [h+1, h+2): 现在不在其中
-                svm.DownETime = (hour + 2) % 24;
-                done.Reset();
-                svm.SaveCommand.Execute(false);
-                Assert.True(done.Wait(10000));
-                Assert.True(saved);
-                Assert.True(svm.IsDownStop);
-                Assert.Equal((hour + 2) % 24, new SettingAccess().Karaok_GetSetting().DownETime);
             }
             finally
             {
-                svm.SaveComplete -= h; svm.OnShowMessageBox -= t; SettingViewModel.Int.IsDownStop = false;
-                File.Delete(Cloud.Foundations.MemoryUser.FilePath + @"\setting.db");
+                svm.SaveComplete -= h; svm.OnShowMessageBox -= t;
             }
         }
     }

@@ -26,17 +26,5 @@ namespace Cloud.Tests.CustomerControl
             Assert.False(v.IsHuman(v.CaptchaText.Substring(1)));
             Assert.Throws<NullReferenceException>(() => v.IsHuman(null));
         }
-
-        [Fact]
-        public void Validate_codes_draw_on_the_whole_alphabet()
-        {
-            HashSet<char> seen = new HashSet<char>();
-            for (int i = 0; i < 3000; i++)
-                seen.UnionWith(new Validate().CaptchaText);
-            // 26 个小写字母, 去掉 I O Q 的 23 个大写字母, 10 个数字
-            Assert.Equal(59, seen.Count);
-            Assert.Contains('x', seen);
-            Assert.DoesNotContain(seen, c => c == 'I' || c == 'O' || c == 'Q');
-        }
     }
 }

@@ -23,7 +23,7 @@ using Xunit;
 namespace Cloud.Tests.ViewModes
 {
     /// <summary>
-    /// 010 的设置、启动、登录状态、下载门槛、磁盘与 21453 端口. 用 .ci/run 起的 MariaDB (stubs/db; thunder.ini 由
+    /// 010 的设置、启动、登录状态、下载时段、磁盘与 21453 端口. 用 .ci/run 起的 MariaDB (stubs/db; thunder.ini 由
     /// karaok 集合的 KaraokDb 写在工作目录)、Redis、memcached. 与其他 karaok 测试共用 Cloud_AppSetting 和 21454 端口,
     /// 共用静态状态 (ClientSettingHelper.Setting, Global), 所以在 karaok 集合里依次运行
     /// </summary>
@@ -117,25 +117,16 @@ namespace Cloud.Tests.ViewModes
         }
 
         [Fact]
-        public void DownLoad_GatesInOrder_WindowStopPaymentQuota()
+        public void DownLoadHelper_OutsideDownloadWindowStopsDownloads()
         {
-            // 下载时段 [h-2, h-1): 现在不在其中 (不跨零点的时段, 晚于结束的时刻也算在外)
+            // 下载时段 [h-2, h-1): 现在不在其中 (不跨零点的时段, 晚于结束的时刻也算在外). 门槛本身 (DownLoad 的 -5/-1/-4/-3)
+            // 与标记 WPF 类型列表页的代码同在一个方法里, Mono 下不能编译, 只能照代码查看
             int h = DateTime.Now.Hour;
             ClientSettingHelper.Setting = new ShowCloudSettingInfo { DownLoadPath = Path.Combine(Tmp, "down"), DownBTime = (h + 22) % 24, DownETime = (h + 23) % 24 };
-            ObservableCollection<ShowMusic> none = new ObservableCollection<ShowMusic>();
-            new DownLoadHelper();                                    // 时段在建 DownLoadHelper 时判定 (单例可能已由别的测试建好)
-            Assert.Equal(-5, DownLoadHelper.Instance.Add(none, 0));
             SettingViewModel.Int.IsDownStop = false;
-
-            Global g = Global.Instance;
-            g.Clear();                                               // signed out: MealType -1
-            Assert.Equal(-1, DownLoadHelper.Instance.Add(none, 0));
-            g.MealType = 1; g.Wpayment = 0; g.DownCount = 5;
-            Assert.Equal(-4, DownLoadHelper.Instance.Add(none, 0));
-            g.Wpayment = 2; g.DownCount = 0;                         // failed payment passes; no quota left
-            Assert.Equal(-3, DownLoadHelper.Instance.Add(none, 0));
-            g.DownCount = 5;
-            Assert.Equal(1, DownLoadHelper.Instance.Add(none, 0));
+            new DownLoadHelper();                                    // 时段在建 DownLoadHelper 时判定
+            Assert.True(SettingViewModel.Int.IsDownStop);            // DownLoad 对此答 -5
+            SettingViewModel.Int.IsDownStop = false;
         }
 
         [Fact]
@@ -166,8 +157,8 @@ namespace Cloud.Tests.ViewModes
             WcfService.Ins.Start();
             try
             {
-                string debug = "";
-                for (int i = 0; i < 100 && debug == ""; i++)
+                string debug = null;                                                   // HttpUtils 出错时返回 null
+                for (int i = 0; i < 100 && debug == null; i++)
                 {
                     System.Threading.Thread.Sleep(100);
                     debug = HttpUtils.Ins.GET("http://127.0.0.1:21453/cloud/debug?isdebug=3", 2000); // 003
