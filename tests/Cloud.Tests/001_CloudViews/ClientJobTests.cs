@@ -75,7 +75,7 @@ namespace Cloud.Tests.Views
         }
 
         /// <summary>
-        /// 曲库页 "下载": DownLoadHelper.Add 过了下载门槛后对每首歌调用的 DownLoad (Add 里标记 WPF 类型的列表页, Mono 下不能编译):
+        /// 曲库页 "下载": DownLoadHelper.Add 过了下载门槛后对每首歌调用的 DownLoad (Add 里标记 WPF 类型的列表页, Mono 下不能载入):
         /// 向云平台取下载地址, eMule 引擎 (替身) 下完; 启动时接上的完成事件把下载记录记为完成
         /// </summary>
         [Fact]
