@@ -242,20 +242,24 @@ namespace Cloud.StandIn
 
         static CustomType ToType(NamedItem x) { return new CustomType { id = x.id, name = x.name, type = x.type }; }
 
+        /// <summary>名/拼音/简拼之一含关键词 (不分大小写)</summary>
+        static bool Has(string key, params string[] texts)
+        {
+            return texts.Any(t => (t ?? "").IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
         /// <summary>关键词在歌名/拼音/简拼 (type 0,1) 或歌星名/拼音/简拼 (type 0,2) 中, 不分大小写</summary>
         IEnumerable<Song> Search(IEnumerable<Song> songs, string key, int type)
         {
             if (string.IsNullOrEmpty(key)) return songs;
-            Func<string, bool> has = t => (t ?? "").IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
-            return songs.Where(s => (type != 2 && (has(s.name) || has(s.pinyin) || has(s.jianpin)))
-                || (type != 1 && C.SingersOf(s).Any(x => has(x.name) || has(x.pinyin) || has(x.jianpin))));
+            return songs.Where(s => (type != 2 && Has(key, s.name, s.pinyin, s.jianpin))
+                || (type != 1 && C.SingersOf(s).Any(x => Has(key, x.name, x.pinyin, x.jianpin))));
         }
 
-        /// <summary>歌星名/拼音/简拼含关键词 (不分大小写), 类别为 type (空为全部)</summary>
+        /// <summary>歌星名/拼音/简拼含关键词 (空为全部), 类别为 type (空为全部)</summary>
         IEnumerable<SingerData> Singers(string key, string type)
         {
-            Func<string, bool> has = t => string.IsNullOrEmpty(key) || (t ?? "").IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
-            return C.Singers.Where(x => (string.IsNullOrEmpty(type) || x.type == type) && (has(x.name) || has(x.pinyin) || has(x.jianpin)));
+            return C.Singers.Where(x => (string.IsNullOrEmpty(type) || x.type == type) && (string.IsNullOrEmpty(key) || Has(key, x.name, x.pinyin, x.jianpin)));
         }
 
         Music ToMusic(Song s)
