@@ -157,10 +157,7 @@ namespace Cloud.Tests.DownEngine
         public void ServerDisk_GroupsAndMainGroupOnOnePass_SelectDiskChoosesTheMainDisk()
         {
             // 006 的 21452 答组 (127.0.0.1, 主组 1); 点播盒替身 8888 答其磁盘 /video/disk-01
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            AppDomain domain = AppDomain.CreateDomain("iis-engine", null, new AppDomainSetup { ApplicationBase = baseDir, ConfigurationFile = baseDir + "CloudIISService.exe.config" });
-            UserHost host = (UserHost)domain.CreateInstanceAndUnwrap(typeof(UserHost).Assembly.FullName, typeof(UserHost).FullName);
-            host.Start();
+            UserHost host = UserHost.StartInDomain("iis-engine");
             ServerDisk.Ins.start();
             try
             {

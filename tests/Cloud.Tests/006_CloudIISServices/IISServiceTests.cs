@@ -34,6 +34,16 @@ namespace Cloud.Tests.IISServices
         public void Stop() { wcf.stop(); }
 
         public int LogLevel { get { return ClassLoger.LogLevel; } }
+
+        /// <summary>在另一个 AppDomain 里 (配置为 CloudIISService.exe.config) 打开 21452</summary>
+        public static UserHost StartInDomain(string name)
+        {
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            AppDomain domain = AppDomain.CreateDomain(name, null, new AppDomainSetup { ApplicationBase = baseDir, ConfigurationFile = baseDir + "CloudIISService.exe.config" });
+            UserHost host = (UserHost)domain.CreateInstanceAndUnwrap(typeof(UserHost).Assembly.FullName, typeof(UserHost).FullName);
+            host.Start();
+            return host;
+        }
     }
 
     /// <summary>
@@ -60,10 +70,7 @@ namespace Cloud.Tests.IISServices
         [Fact]
         public void Rest21452_LoginStatusHelloFileServersIncerDownDebug()
         {
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            AppDomain domain = AppDomain.CreateDomain("iis", null, new AppDomainSetup { ApplicationBase = baseDir, ConfigurationFile = baseDir + "CloudIISService.exe.config" });
-            UserHost host = (UserHost)domain.CreateInstanceAndUnwrap(typeof(UserHost).Assembly.FullName, typeof(UserHost).FullName);
-            host.Start();
+            UserHost host = UserHost.StartInDomain("iis");
             try
             {
                 for (int i = 0; i < 100 && string.IsNullOrEmpty(HttpUtils.Ins.GET("http://127.0.0.1:21452/cloud/clouduse", 2000)); i++)
