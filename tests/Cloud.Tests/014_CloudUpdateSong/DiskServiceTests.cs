@@ -26,7 +26,8 @@ namespace Cloud.Tests.UpdateSong
 
     public class DiskServiceFixture : IDisposable
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "disk-test-" + Guid.NewGuid().ToString("N"));
+        // 不放在 /tmp: createfiles 遍历整个磁盘, 其它测试同时在 /tmp 中删除的目录会使该层遍历中途停止
+        public readonly string Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "disk-test-" + Guid.NewGuid().ToString("N"));
         public readonly NginxHost Nginx;
         public readonly string NginxEndPoint;
         readonly AppDomain domain;
