@@ -10,6 +10,7 @@ using Cloud.FileTransmit.EmuleDownLoad;
 using Cloud.ShowModels;
 using Cloud.ShowModels.Json;
 using Cloud.ViewModes;
+using Cloud.ViewModes.Client;
 using Cloud.ViewModes.IISService;
 using Common.com;
 
@@ -39,8 +40,6 @@ namespace Cloud.DownEngine.DownManage
             }
         }
 
-        private MusicAccess _musicaccess = new MusicAccess();
-        private MovieAccess _movieaccess = new MovieAccess();
         private IISAccess _iisaccess = new IISAccess();
 
         private EmuleDown()
@@ -87,18 +86,11 @@ namespace Cloud.DownEngine.DownManage
         }
 
         /// <summary>
-        /// 下载地址: 电影取片花/正片文件, 其余按编号 (MusicID) 取下载链接
+        /// 下载地址: 同客户端 (EmuleDownViewModel), 按编号 (MusicID) 取
         /// </summary>
         private string GetUrl(MusicDownLoadInfo info)
         {
-            if (info.FileType == "3")
-            {
-                Movie_file file = _movieaccess.GetMovieFile(info.MusicID, Global.Instance.StoreId).FirstOrDefault(a => a.Type == info.MovieType);
-                return file == null ? null : file.URL;
-            }
-            string msg;
-            MusicLink link = _musicaccess.GetMusicUrl(ValidHelper.ToStr(info.MusicID), info.Music_Type, info.FileType, out msg, ValidHelper.ToStr(info.OpType));
-            return link == null ? null : link.Music_Link;
+            return EmuleDownViewModel.Instance.GetUrl(info, ValidHelper.ToStr(info.MusicID));
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Cloud.ViewModes.Client
         {
             if (string.IsNullOrEmpty(url))
             {
-                url = GetUrl(info);
+                url = GetUrl(info, info.MusicNo);
             }
             if (string.IsNullOrEmpty(url) || url == "error")
             {
@@ -60,9 +60,10 @@ namespace Cloud.ViewModes.Client
         }
 
         /// <summary>
-        /// 下载地址: 电影 (FileType 3) 取片花/正片文件, 其余取歌曲/素材/任务的下载链接
+        /// 下载地址: 电影 (FileType 3) 取片花/正片文件, 其余按编号 no 取歌曲/素材/任务的下载链接
+        /// (客户端以 MusicNo, 引擎 004 EmuleDown 以 MusicID)
         /// </summary>
-        private string GetUrl(MusicDownLoadInfo info)
+        public string GetUrl(MusicDownLoadInfo info, string no)
         {
             if (info.FileType == "3")
             {
@@ -70,7 +71,7 @@ namespace Cloud.ViewModes.Client
                 return file == null ? null : file.URL;
             }
             string msg;
-            MusicLink link = _musicaccess.GetMusicUrl(info.MusicNo, info.Music_Type, info.FileType, out msg, ValidHelper.ToStr(info.OpType));
+            MusicLink link = _musicaccess.GetMusicUrl(no, info.Music_Type, info.FileType, out msg, ValidHelper.ToStr(info.OpType));
             return link == null ? null : link.Music_Link;
         }
 
@@ -195,7 +196,7 @@ namespace Cloud.ViewModes.Client
                             }
                             if (string.IsNullOrEmpty(dl.Url))
                             {
-                                string url = GetUrl(dl.MusicInfo);
+                                string url = GetUrl(dl.MusicInfo, dl.MusicInfo.MusicNo);
                                 dl.Url = url == "error" ? null : url;
                             }
                             if (DownLoadManage.Instance.ContinueTask(dl) == 2)
