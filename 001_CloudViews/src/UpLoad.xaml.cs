@@ -23,6 +23,7 @@ namespace Cloud.Views
             InitializeComponent();
             umvm = UploadMusicViewModel.GetInstance(one, two, three);
             umvm.UploadCompleteEvent += new UpLoadComplete(umvm_UploadCompleteEvent);
+            umvm.OnShowTip += new EventHandler<TipArgs>(umvm_OnShowTip);
             this.DataContext = umvm;
             this.Loaded += new RoutedEventHandler(UpLoad_Loaded);
         }

@@ -38,6 +38,7 @@ namespace Cloud.ViewModes.Client
         private UpLoadState _ustate;
         private RelayCommand _stopUploadCommand;
         public event UpLoadComplete UploadCompleteEvent;
+        public event EventHandler<TipArgs> OnShowTip;
 
         public static UploadMusicViewModel Instance
         {
