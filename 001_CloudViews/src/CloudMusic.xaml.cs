@@ -206,6 +206,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
 
             // The button content is read as the 1-based row number on the current page.
@@ -219,6 +220,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
 
             nmvm.DownColdMusicALLCommand.Execute(true);
