@@ -20,11 +20,12 @@ namespace Cloud.Views
         public object Convert(object value, Type targetType, object parameter,System.Globalization.CultureInfo culture)
         {
             int newWidth = 0;
-            // With no number style given, a fractional width such as "1000.5" fails to parse, so
-            // it falls back to 210 and ends at the 210 minimum.
+            // A fractional width such as "1000.5" is read as a number and truncated; an unparsable
+            // value falls back to 210 and ends at the 210 minimum.
             if (!int.TryParse(value.ToString(), out newWidth))
             {
-                newWidth = 210;
+                double fractionalWidth;
+                newWidth = double.TryParse(value.ToString(), out fractionalWidth) ? (int)fractionalWidth : 210;
             }
             int itemWidth = newWidth - 538;
             if (210 > itemWidth)
