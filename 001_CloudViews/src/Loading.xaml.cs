@@ -130,12 +130,14 @@ namespace Cloud.Views
                     foreach (string dir in dirs)
                     {
                         // BaseDirectory ends with a backslash, so one is appended before the
-                        // case-insensitive compare. Only the running folder and the sibling
-                        // "Source" are kept; every other sibling is deleted recursively, and any
-                        // failure is ignored.
+                        // case-insensitive compare. The running folder and the sibling "Source"
+                        // are kept; any other sibling that holds this application's executable is
+                        // deleted recursively, and any failure is ignored.
                         if ((dir + "\\").ToLower() != AppDomain.CurrentDomain.BaseDirectory.ToLower()
                             &&
                             dir.ToLower() != (Path.Combine(parentFolder, "Source")).ToLower()
+                            &&
+                            File.Exists(Path.Combine(dir, Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location)))
                             )
                         {
                             try
