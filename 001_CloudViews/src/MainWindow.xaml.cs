@@ -900,7 +900,8 @@ namespace Cloud.Views
                 StackPanel sp = (StackPanel)sender;
                 if (beforeUSp == sp)
                     return;
-                beforeUSp.Tag = "0";
+                if (beforeUSp != null)
+                    beforeUSp.Tag = "0";
                 beforeUSp = sp;
                 sp.Tag = "1";
                 switch (sp.Name)
@@ -1153,7 +1154,8 @@ namespace Cloud.Views
                 default:
                     break;
             }
-            beforeUSp.Tag = "1";
+            if (beforeUSp != null)
+                beforeUSp.Tag = "1";
         }
 
         private void termPanel_MouseLeave(object sender, MouseEventArgs e)
