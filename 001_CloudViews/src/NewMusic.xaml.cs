@@ -79,11 +79,15 @@ namespace Cloud.Views
         void AnsyLoad()
         {
             //分页结果显示
+            nmvm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
             nmvm.LoadComplete += new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
             //搜索完毕后清除排序状态
+            nmvm.SearchComplete -= new EventHandler<EventArgs>(nmvm_SearchComplete);
             nmvm.SearchComplete += new EventHandler<EventArgs>(nmvm_SearchComplete);
+            nmvm.GetCountComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
             nmvm.GetCountComplete += new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
             //显示提示框
+            nmvm.OnShowMessageBox -= new EventHandler<Cloud.Foundations.MessageBoxArgs>(OnShowTip);
             nmvm.OnShowMessageBox += new EventHandler<Cloud.Foundations.MessageBoxArgs>(OnShowTip);
             //查询
             nmvm.ShowPage();
@@ -217,6 +221,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
             // The button content is the 1-based row number. Selecting that row makes the download
             // command act on it.
@@ -230,6 +235,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
             nmvm.DownColdMusicALLCommand.Execute(true);
         }
