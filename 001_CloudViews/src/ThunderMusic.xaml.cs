@@ -72,9 +72,13 @@ namespace Cloud.Views
         {
             // Handlers are attached on the worker thread, and each handler hands its UI work to
             // the dispatcher.
+            nmvm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
             nmvm.LoadComplete += new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
+            nmvm.SearchComplete -= new EventHandler<EventArgs>(nmvm_SearchComplete);
             nmvm.SearchComplete += new EventHandler<EventArgs>(nmvm_SearchComplete);
+            nmvm.GetCountComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
             nmvm.GetCountComplete += new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
+            nmvm.OnShowMessageBox -= new EventHandler<MessageBoxArgs>(OnShowTip);
             nmvm.OnShowMessageBox+=new EventHandler<MessageBoxArgs>(OnShowTip);
             nmvm.ShowPage();
             this.Dispatcher.BeginInvoke(new LoadDel(AnsyLoadDel));
@@ -208,6 +212,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
 
             // Button content is a 1-based row number, while SelectedIndex is 0-based.
@@ -221,6 +226,7 @@ namespace Cloud.Views
             if (!ShowLogin())
             {
                 e.Handled = true;
+                return;
             }
             nmvm.DownColdMusicALLCommand.Execute(true);
         }
