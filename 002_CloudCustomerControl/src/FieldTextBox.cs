@@ -244,6 +244,8 @@ namespace Cloud.CustomerControl
         /// <param name="e"></param>
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
+            base.OnTextChanged(e);
+
             // Both checks queue any restore through the dispatcher, so Text below still holds the
             // new text.
             CheckInputType();
