@@ -255,7 +255,7 @@ namespace Cloud.DownEngine
 
                 int iValuePosition = 0;
                 //播放名称可能包含空格
-                if (iIndex == 3)
+                if (iIndex == 4)
                 {
                     iValuePosition = strSource.Length;
                 }
