@@ -196,9 +196,14 @@ namespace Cloud.DownEngine.op
                                     // Only numbers with a request record in memory are processed.
                                     // A number in queue 0 without one, such as a number queued
                                     // before a restart, is dropped from the queue.
-                                    if (_needdownlist.Keys.Contains(no))
+                                    MediaNeedDownModel model;
+                                    bool hasmodel;
+                                    lock (lockobj)
                                     {
-                                        MediaNeedDownModel model = _needdownlist[no];
+                                        hasmodel = _needdownlist.TryGetValue(no, out model);
+                                    }
+                                    if (hasmodel)
+                                    {
                                         uniqueno = model.UniqueNo;
                                         downtime = model.DownTime;
                                         clientip = model.clientip;
@@ -240,7 +245,7 @@ namespace Cloud.DownEngine.op
                                         if (DownHelper.Instance.AlwayDownLoad(musiclist[0], true, uniqueno, clientip, 2) != 0)
                                         {
                                             _iisaccess.RemoveNeedDown(str, 0);
-                                            _needdownlist.Remove(ValidHelper.TryToInt(str, 0));
+                                            lock (lockobj) { _needdownlist.Remove(ValidHelper.TryToInt(str, 0)); }
                                         }
                                         continue;
                                     }
@@ -250,9 +255,12 @@ namespace Cloud.DownEngine.op
                                     // Caches the media id by number so MoveDownComplete can skip
                                     // the database lookup. MoveCompleteHandle removes the entry
                                     // after a successful move.
-                                    if (!_mediaidlist.ContainsKey(str))
+                                    lock (lockobj)
                                     {
-                                        _mediaidlist.Add(str, mediaid);
+                                        if (!_mediaidlist.ContainsKey(str))
+                                        {
+                                            _mediaidlist.Add(str, mediaid);
+                                        }
                                     }
                                     if (ServerDisk.Ins.File_Dict == null || !ServerDisk.Ins.File_Dict.Keys.Contains(groupid))
                                     {
@@ -287,7 +295,7 @@ namespace Cloud.DownEngine.op
                                             {
                                                 //出错移除队列
                                                 _iisaccess.RemoveNeedDown(str, 0);
-                                                _needdownlist.Remove(ValidHelper.TryToInt(str, 0));
+                                                lock (lockobj) { _needdownlist.Remove(ValidHelper.TryToInt(str, 0)); }
                                             }
                                         }
                                     }
@@ -308,16 +316,19 @@ namespace Cloud.DownEngine.op
                                         }
                                         if (MoveViewModel.Ins.MoveMedia(filestr.TrimEnd(new char[] { '|' }), serverlist, mediafile, true) == 1)
                                         {
-                                            _completelist[no] = new MediaDownStatus()
+                                            lock (lockobj)
                                             {
-                                                groupid = groupid,
-                                                mediafile = mediafile,
-                                                percent = 100,
-                                                status = 1,
-                                                nsongid = mediaid
-                                            };
+                                                _completelist[no] = new MediaDownStatus()
+                                                {
+                                                    groupid = groupid,
+                                                    mediafile = mediafile,
+                                                    percent = 100,
+                                                    status = 1,
+                                                    nsongid = mediaid
+                                                };
+                                            }
                                             _iisaccess.RemoveNeedDown(str, 0);
-                                            _needdownlist.Remove(ValidHelper.TryToInt(str, 0));
+                                            lock (lockobj) { _needdownlist.Remove(ValidHelper.TryToInt(str, 0)); }
                                         }
                                     }
                                     // Every server in the group already holds the file, so it is
@@ -326,16 +337,19 @@ namespace Cloud.DownEngine.op
                                     // again for the same song.
                                     if (filelist.Count == serverlist.Count)
                                     {
-                                        _completelist[no] = new MediaDownStatus()
+                                        lock (lockobj)
                                         {
-                                            groupid = groupid,
-                                            mediafile = mediafile,
-                                            percent = 100,
-                                            status = 1,
-                                            nsongid = mediaid
-                                        };
+                                            _completelist[no] = new MediaDownStatus()
+                                            {
+                                                groupid = groupid,
+                                                mediafile = mediafile,
+                                                percent = 100,
+                                                status = 1,
+                                                nsongid = mediaid
+                                            };
+                                        }
                                         _iisaccess.RemoveNeedDown(str, 0);
-                                        _needdownlist.Remove(ValidHelper.TryToInt(str, 0));
+                                        lock (lockobj) { _needdownlist.Remove(ValidHelper.TryToInt(str, 0)); }
                                     }
                                 }
                             }
@@ -432,9 +446,15 @@ namespace Cloud.DownEngine.op
                                         string musicno = temps.Replace(Path.GetExtension(temps), "");
                                         int songid = 0;
 
-                                        if (_mediaidlist.ContainsKey(musicno))
+                                        int cachedid;
+                                        bool cached;
+                                        lock (lockobj)
                                         {
-                                            songid = _mediaidlist[musicno];
+                                            cached = _mediaidlist.TryGetValue(musicno, out cachedid);
+                                        }
+                                        if (cached)
+                                        {
+                                            songid = cachedid;
                                         }
                                         else
                                         {
@@ -454,7 +474,7 @@ namespace Cloud.DownEngine.op
                                         {
                                             ClassLoger.Info("CloudEngine", new string[] { "AlwayDown.MoveDownComplete():该文件不存在，不能移动，歌曲编号:" + temps });
                                             _iisaccess.RemoveNeedDown(temps, 1);
-                                            _becomlist.Remove(temps);
+                                            lock (lockobj) { _becomlist.Remove(temps); }
                                         }
                                    
                                 }
@@ -576,7 +596,14 @@ namespace Cloud.DownEngine.op
                 if (songid == 0)
                 {
                     //将数据插入数据库
-                    MusicImport(ValidHelper.ToStr(musicno), res_groupid, savepath, ref songid);
+                    try
+                    {
+                        MusicImport(ValidHelper.ToStr(musicno), res_groupid, savepath, ref songid);
+                    }
+                    catch
+                    {
+                        return 0;
+                    }
                 }
                 else
                 {
@@ -585,16 +612,19 @@ namespace Cloud.DownEngine.op
                 }
                 // The status key is the number parsed from the file name without its extension. It
                 // is -1 when that is not numeric.
-                _completelist[ValidHelper.TryToInt(no, -1)] = new MediaDownStatus()
+                lock (lockobj)
                 {
-                    groupid = res_groupid,
-                    mediafile = savepath,
-                    percent = 100,
-                    status = 1,
-                    nsongid = songid
-                };
-                _becomlist.Remove(musicno);
-                _mediaidlist.Remove(no);
+                    _completelist[ValidHelper.TryToInt(no, -1)] = new MediaDownStatus()
+                    {
+                        groupid = res_groupid,
+                        mediafile = savepath,
+                        percent = 100,
+                        status = 1,
+                        nsongid = songid
+                    };
+                    _becomlist.Remove(musicno);
+                    _mediaidlist.Remove(no);
+                }
 
                 _iisaccess.RemoveNeedDown(musicno, 1);
                 _localaccess.Karaok_UpdateMusicOpeating(no, 2);
@@ -644,7 +674,7 @@ namespace Cloud.DownEngine.op
                 // MoveDownComplete picks it up within about ten seconds.
                 _iisaccess.AddNeedDown(musicno, 1);
                 _iisaccess.RemoveDown(ValidHelper.ToStr( musicid));
-                _becomlist.Add(musicno);
+                lock (lockobj) { _becomlist.Add(musicno); }
                 ClassLoger.DEBUG("CloudEngine", "AlwayDown.DownComplete():下载完成，歌曲编号:" + musicno);
             }
             catch (Exception ex)
@@ -687,26 +717,29 @@ namespace Cloud.DownEngine.op
                     return;
                 }
 
-                //添加时，从完成列表中移除
-                if (_completelist.Keys.Contains(no))
+                lock (lockobj)
                 {
-                    _completelist.Remove(no);
-                }
-                // DownList rebuilds its dictionary on every access. A number that is already
-                // downloading or queued is only logged.
-                if (!DownList.Keys.Contains(no) && !_needdownlist.Keys.Contains(no))
-                {
-                    _iisaccess.AddNeedDown(ValidHelper.ToStr(no), 0);
-                    _needdownlist[no] = new MediaNeedDownModel()
+                    //添加时，从完成列表中移除
+                    if (_completelist.Keys.Contains(no))
                     {
-                        UniqueNo = UniqueNo,
-                        DownTime = Utils.GetUnixTime(),
-                        clientip = clientip
-                    };
-                }
-                else
-                {
-                    ClassLoger.DEBUG("CloudEngine", "AlwayDown.AddMusicDownInfo():该歌曲已在下载列表中，歌曲编号:" + no);
+                        _completelist.Remove(no);
+                    }
+                    // DownList rebuilds its dictionary on every access. A number that is already
+                    // downloading or queued is only logged.
+                    if (!DownList.Keys.Contains(no) && !_needdownlist.Keys.Contains(no))
+                    {
+                        _iisaccess.AddNeedDown(ValidHelper.ToStr(no), 0);
+                        _needdownlist[no] = new MediaNeedDownModel()
+                        {
+                            UniqueNo = UniqueNo,
+                            DownTime = Utils.GetUnixTime(),
+                            clientip = clientip
+                        };
+                    }
+                    else
+                    {
+                        ClassLoger.DEBUG("CloudEngine", "AlwayDown.AddMusicDownInfo():该歌曲已在下载列表中，歌曲编号:" + no);
+                    }
                 }
             }
             catch (Exception ex)
@@ -734,10 +767,13 @@ namespace Cloud.DownEngine.op
                 // This is a substring match, so an entry stored as a file name with an extension
                 // still matches the bare number. Files that have finished downloading but are not
                 // yet moved report 99.
-                if (_becomlist.Where(str => str.Contains(ValidHelper.ToStr(no))).ToList().Count > 0)
+                lock (lockobj)
                 {
-                    model.percent = 99;
-                    return model;
+                    if (_becomlist.Where(str => str.Contains(ValidHelper.ToStr(no))).ToList().Count > 0)
+                    {
+                        model.percent = 99;
+                        return model;
+                    }
                 }
                
                 foreach (string str in _iisaccess.GetNeedDownList(1))
@@ -752,11 +788,14 @@ namespace Cloud.DownEngine.op
                 // The checks run in a fixed order: pending move, then finished, then active
                 // download. A number waiting in the move queue reports 99 even if an older
                 // finished entry exists.
-                if (_completelist.Keys.Contains(no))
+                lock (lockobj)
                 {
-                    model = _completelist[no];
+                    if (_completelist.Keys.Contains(no))
+                    {
+                        model = _completelist[no];
 
-                    return model;
+                        return model;
+                    }
                 }
             
                 var ddl = DownList;
@@ -874,6 +913,7 @@ namespace Cloud.DownEngine.op
             catch(Exception ex)
             {
                 ClassLoger.DEBUG("CloudEngine", "AlwayDown.MusicImport()" + ex.Message);
+                throw;
             }
 
         }
@@ -885,7 +925,7 @@ namespace Cloud.DownEngine.op
         public void DelMusicList(int musicno)
         {
             _iisaccess.RemoveNeedDown(ValidHelper.ToStr(musicno), 0);
-            _needdownlist.Remove(ValidHelper.TryToInt(musicno, 0));
+            lock (lockobj) { _needdownlist.Remove(ValidHelper.TryToInt(musicno, 0)); }
         }
 
         /// <summary>
@@ -896,17 +936,18 @@ namespace Cloud.DownEngine.op
         {
             // Does nothing for a number already in _completelist, so a real completion is never
             // overwritten by an error.
-            if (!_completelist.ContainsKey(musicno))
+            lock (lockobj)
             {
+                if (_completelist.ContainsKey(musicno))
+                {
+                    return;
+                }
                 _needdownlist.Remove(musicno);
-
-                _iisaccess.RemoveNeedDown(ValidHelper.ToStr(musicno), 0);
                 if (_downdict.ContainsKey(musicno))
                 {
                     _downdict.Remove(musicno);
                 }
                 _becomlist.Remove(ValidHelper.ToStr(musicno));
-                _iisaccess.RemoveNeedDown(ValidHelper.ToStr(musicno), 1);
                 // The error is recorded as a finished entry with percent 100 and media id 0, so
                 // polling clients stop waiting on this number.
                 _completelist[musicno] = new MediaDownStatus()
@@ -917,16 +958,18 @@ namespace Cloud.DownEngine.op
                     status = 1,
                     nsongid = 0
                 };
-                //发消息提示视频分类系统，该曲目无法播放
-                if (SettingCheck.Ins.Sys_Dict != null
-                    && SettingCheck.Ins.Sys_Dict.ContainsKey("中转服务器IP"))
+            }
+            _iisaccess.RemoveNeedDown(ValidHelper.ToStr(musicno), 0);
+            _iisaccess.RemoveNeedDown(ValidHelper.ToStr(musicno), 1);
+            //发消息提示视频分类系统，该曲目无法播放
+            if (SettingCheck.Ins.Sys_Dict != null
+                && SettingCheck.Ins.Sys_Dict.ContainsKey("中转服务器IP"))
+            {
+                string msg = string.Format("STBCMD: -100 musicno:{0}", musicno);
+                string serverip = SettingCheck.Ins.Sys_Dict["中转服务器IP"];
+                if (!string.IsNullOrEmpty(serverip))
                 {
-                    string msg = string.Format("STBCMD: -100 musicno:{0}", musicno);
-                    string serverip = SettingCheck.Ins.Sys_Dict["中转服务器IP"];
-                    if (!string.IsNullOrEmpty(serverip))
-                    {
-                        UDPSendServer.Ins.Post(msg, serverip, 0);
-                    }
+                    UDPSendServer.Ins.Post(msg, serverip, 0);
                 }
             }
         }
