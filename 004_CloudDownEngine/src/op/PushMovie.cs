@@ -171,9 +171,10 @@ namespace Cloud.DownEngine.op
                             // stays fixed while paging.
                             pages = ((totalnumbe % 15 == 0) ? (totalnumbe / 15) : (totalnumbe / 15 + 1));
                         }
-                        // An empty page waits the full hour without moving the page number.
+                        // An empty page waits the full hour and restarts paging at page 1.
                         if (MovieList == null || MovieList.Count == 0)
                         {
+                            i = 1;
                             continue;
                         }
                         // While any pushed entry remains, this pass handles only those entries and
@@ -416,7 +417,7 @@ namespace Cloud.DownEngine.op
         /// <summary>
         /// True only when the file is found on a server in serverlist. When the database returns
         /// both names, both files must be present and Mtype is ignored, and a hit records both
-        /// files. Otherwise the "file" cache entry is used, with Mtype 1 selecting zhengpian and
+        /// files. Otherwise the "file" cache entry is used, with Mtype 0 selecting zhengpian and
         /// any other value pianhua. No data or any error gives false.
         /// </summary>
         public bool MovieListBool(int MovieID, List<FileServer> serverlist, int Mtype = 0)
@@ -474,7 +475,7 @@ namespace Cloud.DownEngine.op
                         {
                             return false;
                         }
-                        if (Mtype == 1)
+                        if (Mtype == 0)
                         {
                             ClassLoger.Info("DownEngine", new string[]
 							{
