@@ -31,10 +31,11 @@ namespace Cloud.DownEngine.op
         private List<string> PushDownList = new List<string>();
         private bool IsMusicAdd;
         /// <summary>
-        /// Set by DownComplete and DownFailed, and consumed after DownSleep. It is static, so every
+        /// Set by DownComplete, and consumed after DownSleep. It is static, so every
         /// instance shares it.
         /// </summary>
         private static bool _downcomplete;
+        private static bool _downfailed;
         private static PushMusic _ins;
         public static PushMusic Ins
         {
@@ -198,7 +199,7 @@ namespace Cloud.DownEngine.op
                                             string downdate = date.ToString("yyyy-MM-dd");
                                             List<string> pushlist = new List<string>();
                                             date = DateTime.Now;
-                                            if (date.Day == SystemDate)
+                                            if (date.Day == SystemDate && !KtvManage.Ins.incer_down.Contains(downdate))
                                             {
                                                 // GetLocalPushMusic yields its list at most once per
                                                 // day, so local numbers ride along with the first
@@ -265,6 +266,8 @@ namespace Cloud.DownEngine.op
                                                             // Status 1 counts at once. Status 0 means a task was
                                                             // queued, so the loop waits for its end. Negative
                                                             // statuses are not counted.
+                                                            PushMusic._downcomplete = false;
+                                                            PushMusic._downfailed = false;
                                                             int status = this.MusicDown(pushfileno);
                                                             if (status == 1)
                                                             {
@@ -356,7 +359,7 @@ namespace Cloud.DownEngine.op
             return -2;
         }
         /// <summary>
-        /// Waits for _downcomplete or stop. While music downloads run, it leaves on every fifth
+        /// Waits for _downcomplete, _downfailed or stop. While music downloads run, it leaves on every fifth
         /// tick when no auto task is active. Past tick 180 it leaves if fewer than 2 are active;
         /// otherwise it resets to 120, so that check repeats every 61 seconds. While downloads are
         /// stopped the counter is frozen and the wait has no limit.
@@ -364,7 +367,7 @@ namespace Cloud.DownEngine.op
         public void DownSleep()
         {
             int i = 1;
-            while (this.IsWork && !PushMusic._downcomplete)
+            while (this.IsWork && !PushMusic._downcomplete && !PushMusic._downfailed)
             {
                 Thread.Sleep(1000);
                 if (!EmuleDown.Instance.MusicDownStop)
@@ -485,7 +488,7 @@ namespace Cloud.DownEngine.op
         /// </summary>
         public void DownFailed()
         {
-            PushMusic._downcomplete = true;
+            PushMusic._downfailed = true;
         }
     }
 }
