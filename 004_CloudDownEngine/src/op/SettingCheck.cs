@@ -637,7 +637,11 @@ namespace Cloud.DownEngine.op
 		private string GetDisk(List<string> DiskList)
 		{
 			// The index rotates with the day of the month: with 3 disks on the 14th, 14 % 3 = 2,
-			// so the third disk is used. An empty list throws DivideByZeroException.
+			// so the third disk is used. An empty list returns an empty disk name.
+			if (DiskList.Count() == 0)
+			{
+				return "";
+			}
 			int day = DateTime.Now.Day % DiskList.Count();
 			return DiskList[day];
 		}
@@ -672,7 +676,7 @@ namespace Cloud.DownEngine.op
 					have -= list["D:\\"];
 					space -= 10 * 1024 * 1024 * 1024L;
 				}
-				if (have > space)
+				if (have < space)
 				{
 					return true;
 				}
