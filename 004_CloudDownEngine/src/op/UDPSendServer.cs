@@ -157,6 +157,7 @@ namespace Cloud.DownEngine.op
 						return false;
 					}
 				}
+				return true;
 			}
 			return false;
 		}
