@@ -161,7 +161,8 @@ namespace Cloud.ShowModels
             set
             {
                 this._isNew = value;
-                base.OnPropertyChanged("IsNew");
+                base.OnPropertyChanged("Music_IsNew");
+                base.OnPropertyChanged("Music_isnew");
             }
         }
 
