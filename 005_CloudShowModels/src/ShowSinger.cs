@@ -247,7 +247,7 @@ namespace Cloud.ShowModels
             }
             else
             {
-                Regex reg = new Regex(@"^([\u4e00-\u9fa5]{2,7})|([A-Z]{1}([a-zA-Z])*((\.|\s)?[A-Z]{1}[a-zA-Z]*)*)$");
+                Regex reg = new Regex(@"^(?:([\u4e00-\u9fa5]{2,7})|([A-Z]{1}([a-zA-Z])*((\.|\s)?[A-Z]{1}[a-zA-Z]*)*))$");
                 if (!reg.Match(Singer_Name).Success)
                 {
 
