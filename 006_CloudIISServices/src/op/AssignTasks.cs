@@ -495,7 +495,11 @@ namespace Cloud.IISServices.op
                                                                 }
                                                         }
                                                         // Set after all groups are attempted, whatever the
-                                                        // result of each.
+                                                        // result of each, unless the service stopped first.
+                                                        if (!IsWork)
+                                                        {
+                                                                break;
+                                                        }
                                                         _localaccess.karaok_UpdateMaterial(model.Id, (int)MaterialOperation.DOWNLOAD);
                                                 }
 
