@@ -55,7 +55,11 @@ namespace Cloud.IISServices.op
                         {
                             //比较文件版本
                             Version v1 = new Version(FileVersionInfo.GetVersionInfo(filepath).FileVersion);
-                            if (appinfo.Keys.Contains("version") && new Version(ValidHelper.ToStr(appinfo["version"])).CompareTo(v1) > 0)
+                            if (appinfo.Keys.Contains("version") && new Version(ValidHelper.ToStr(appinfo["version"])).CompareTo(v1) <= 0)
+                            {
+                                isupgrade = false;
+                            }
+                            else
                             {
                                 //比较MD5值
                                 string md5 = Common.com.Utils.GetFileMD5(filepath);
