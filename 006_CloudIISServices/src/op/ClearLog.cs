@@ -66,7 +66,7 @@ namespace Cloud.IISServices.op
                                 catch { }
                                 continue;
                             }
-                            if (f_year < today.Year || f_month + 2 < today.Month)
+                            if (f_year * 12 + f_month + 2 < today.Year * 12 + today.Month)
                             {
                                 try
                                 {
@@ -75,7 +75,7 @@ namespace Cloud.IISServices.op
                                 }
                                 catch { }
                             }
-                            if (f_year == today.Year && f_month <= today.Month)
+                            if (f_year * 12 + f_month <= today.Year * 12 + today.Month)
                             {
                                 foreach (FileInfo item in dir.GetFiles())
                                 {
