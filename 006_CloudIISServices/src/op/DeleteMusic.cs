@@ -291,9 +291,9 @@ namespace Cloud.IISServices.op
                                                         keys.Remove(ServerDiskCheck.Ins.Main_GroupId);
                                                         if (keys.Count <= 0)
                                                         {  //没有资源机
-                                                                // This break leaves the while loop, so the worker
-                                                                // thread ends until start() is called again.
-                                                                break;
+                                                                // Skips this pass; the group list is checked again
+                                                                // on the next cycle.
+                                                                continue;
                                                         }
                                                         // Groups are processed in ascending id order.
                                                         keys.Sort();
