@@ -93,9 +93,8 @@ namespace Cloud.IISServices.op
                     {
                         string savepath = string.Empty;
                         var moviedic = downmoviedic[key];
-                        // A record without "info" throws here. The outer catch then ends the whole
-                        // pass, not just this film.
-                        var info = JsonHelper.DeserializeObject<MovieInfo>(moviedic["info"]);
+                        // A record without "info" gets no info and is skipped below.
+                        var info = moviedic.Keys.Contains("info") ? JsonHelper.DeserializeObject<MovieInfo>(moviedic["info"]) : null;
                         List<Movie_file> allfile = new List<Movie_file>();//此电影所有的采集文件
                         // Only films whose "IsOff" field exists and is empty are copied. Films
                         // marked off-shelf are left to DeleteMovie.
@@ -165,7 +164,7 @@ namespace Cloud.IISServices.op
                                                     DiskCheckViewModel.Ins.DelMediaFile(serverlist, file2.Ktvsavepath, ServerDiskCheck.Ins.Main_GroupId);
                                                     DiskCheckViewModel.Ins.DelMediaFile(serverlist, file1.Ktvsavepath, ServerDiskCheck.Ins.Main_GroupId);
                                                 }
-                                                savepath = file2.Ktvsavepath;
+                                                savepath = file2.Ktvsavepath.Substring(0, file2.Ktvsavepath.LastIndexOfAny(new char[] { '\\', '/' }));
                                             }
                                             else
                                             {
