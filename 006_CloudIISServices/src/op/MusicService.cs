@@ -122,7 +122,8 @@ namespace Cloud.IISServices.op
                                 if (HttpUtils.Ins.DownFile(model, upgradefile, false))
                                     break;
                             }
-                            if (System.IO.File.Exists(upgradefile))
+                            long downsize = 0;
+                            if (System.IO.File.Exists(upgradefile) && MLSManage.Int.FileHash(upgradefile, model, out downsize))
                             {
                                 //下载后解压
                                 try
