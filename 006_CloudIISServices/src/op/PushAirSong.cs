@@ -359,6 +359,7 @@ namespace Cloud.IISServices.op
                     catch (Exception e)
                     {
                         ClassLoger.Error("CloudIISServices", "PushAirSong:PushAlwayMedias", e.Message);
+                        _isrefallmedia = false;
                     }
 
                 }
