@@ -37,6 +37,7 @@ namespace Cloud.IISServices.op
         /// Pending entries by key, uploaded together and then cleared.
         /// </summary>
         private Dictionary<string, UploadLogModel> dic_upload = new Dictionary<string, UploadLogModel>();
+        private readonly object dic_lock = new object();
 
         private int sleepcount = 0;
         private int sleeptime = 3600;
@@ -80,14 +81,17 @@ namespace Cloud.IISServices.op
                     CloudError(m, "cloud_musicinfo", 3);
                 }
                 
-                if (dic_upload.Keys.Count > 0)
+                lock (dic_lock)
                 {
-                    ClassLoger.Info("CloudIISServices", "云端日志上传，上传条数" + dic_upload.Keys.Count);
-                    ret.AddRange(dic_upload.Values.ToList<UploadLogModel>());
-                    _uploadaccess.UploadLogCon(dog, ret);
-                    // Pending entries are dropped once UploadLogCon returns.
-                    dic_upload.Clear();
-                    ret.Clear();
+                    if (dic_upload.Keys.Count > 0)
+                    {
+                        ClassLoger.Info("CloudIISServices", "云端日志上传，上传条数" + dic_upload.Keys.Count);
+                        ret.AddRange(dic_upload.Values.ToList<UploadLogModel>());
+                        _uploadaccess.UploadLogCon(dog, ret);
+                        // Pending entries are dropped once UploadLogCon returns.
+                        dic_upload.Clear();
+                        ret.Clear();
+                    }
                 }
             }
         }
@@ -95,14 +99,17 @@ namespace Cloud.IISServices.op
 
         public void CloudError(string error, string keys, int type)
         {
-            if (!dic_upload.Keys.Contains(error) && UploadAdd)
+            lock (dic_lock)
             {
-                UploadLogModel uim = new UploadLogModel();
-                uim.LogCon = error;
-                uim.LogType = type;
-                // Stored by key, so a later error under the same key replaces the earlier one
-                // before upload.
-                dic_upload[keys] = uim;
+                if (!dic_upload.Keys.Contains(error) && UploadAdd)
+                {
+                    UploadLogModel uim = new UploadLogModel();
+                    uim.LogCon = error;
+                    uim.LogType = type;
+                    // Stored by key, so a later error under the same key replaces the earlier one
+                    // before upload.
+                    dic_upload[keys] = uim;
+                }
             }
         }
 
