@@ -43,7 +43,8 @@ namespace Cloud.IISServices.wcf
             {
                 if (openhost != null)
                 {
-                    openhost.Close();
+                    try { openhost.Close(); }
+                    catch { openhost.Abort(); }
                 }
                 if (th_worker != null)
                 {
