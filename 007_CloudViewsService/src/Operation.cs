@@ -122,7 +122,13 @@ namespace Cloud.ViewsService
                 if (i >= timespan)
                 {
                     i = 0;
-                    ClientMsgViewModel.Ins.Query();
+                    try
+                    {
+                        ClientMsgViewModel.Ins.Query();
+                    }
+                    catch
+                    {
+                    }
                     timespan = 24 * 60 * 60;
                 }
             }
