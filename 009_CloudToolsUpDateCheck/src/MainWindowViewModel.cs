@@ -455,6 +455,8 @@ namespace Cloud.Tools.UpDateCheck
             }
             catch (Exception ex)
             {
+                CurrentStat.Status = "安装失败请重新安装";
+                Common.com.ClassLoger.Error("CloudUpdate3", ex.Message);
             }
             _isWork = false;
         }
