@@ -26,7 +26,9 @@ namespace Cloud.ViewModes
             var func = new AsyncCallback(asyncResult =>
             {
                 //调用此方法来检索异步操作的结果
-                var result = fun.EndInvoke(asyncResult);
+                T result;
+                try { result = fun.EndInvoke(asyncResult); }
+                catch (Exception) { result = default(T); }
                 OnExecuted(result, new EventArgs());
             });
 
@@ -42,7 +44,9 @@ namespace Cloud.ViewModes
           var func = new AsyncCallback(asyncResult =>
           {
                 //调用此方法来检索异步操作的结果
-              var result = fun.EndInvoke(asyncResult);
+              T result;
+              try { result = fun.EndInvoke(asyncResult); }
+              catch (Exception) { result = default(T); }
               OnExecuted(result, new EventArgs());
           });
 
@@ -58,7 +62,9 @@ namespace Cloud.ViewModes
             var func = new AsyncCallback(asyncResult =>
             {
                 //调用此方法来检索异步操作的结果
-                var result = fun.EndInvoke(asyncResult);
+                T result;
+                try { result = fun.EndInvoke(asyncResult); }
+                catch (Exception) { result = default(T); }
                 OnExecuted(result, new EventArgs());
             });
 
