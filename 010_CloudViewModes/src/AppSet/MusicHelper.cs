@@ -110,6 +110,7 @@ namespace Cloud.ViewModes.AppSet
                     ClassLoger.Error("CloudSetApp", "批量同步数据失败！" + ex.Message);
                     return;
                 }
+                var startPos = SetViewModel.Instance.LastSyncData[1];
                 for (int i = 1; i <= pageCount; i++)
                 {
                     if (SetViewModel.Instance.IsError)
@@ -124,9 +125,9 @@ namespace Cloud.ViewModes.AppSet
                         }
                         int totalCount = 0;
                         int ktvStoreId = SetViewModel.Instance.Ktv.StoreId;
-                        // Each page holds up to 100 songs, starting from the position in
-                        // LastSyncData[1].
-                        list = _musicAcc.GetSyncMusic(100, SetViewModel.Instance.LastSyncData[1], ClientSettingHelper.Setting.STBID, depotType, ktvStoreId, i,version, out totalCount);
+                        // Each page holds up to 100 songs, starting from the position that
+                        // LastSyncData[1] held before the first page.
+                        list = _musicAcc.GetSyncMusic(100, startPos, ClientSettingHelper.Setting.STBID, depotType, ktvStoreId, i,version, out totalCount);
                         if (i == 1 && totalCount > 0)
                         {
                             // Page count is the number of 100-row pages plus one extra request.
