@@ -831,6 +831,10 @@ namespace Cloud.ViewModes.AppSet
             catch { }
 
             GetMaxData();
+            if (LastSyncData == null)
+            {
+                LastSyncData = new Dictionary<int, long>();
+            }
 
             var cleardata = false;
             if (LastSyncData.Keys.Contains(1))
