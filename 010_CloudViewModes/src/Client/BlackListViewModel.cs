@@ -488,27 +488,27 @@ namespace Cloud.ViewModes.Client
                             if (_localAccess.AddBackList(SelectedItem.Music_SingerName, 2))
                                 if (!MusicStateList.Ins.BlacksingerList.ContainsKey(SelectedItem.Music_SingerName))
                                 {
-                                    MusicStateList.Ins.BlackList[SelectedItem.Music_SingerName] = "";
+                                    MusicStateList.Ins.BlacksingerList[SelectedItem.Music_SingerName] = "";
                                 }
                                   
                         if (!ValidHelper.IsNull(SelectedItem.Music_SingerNameTwo))
                             if (_localAccess.AddBackList(SelectedItem.Music_SingerNameTwo, 2))
                                 if (!MusicStateList.Ins.BlacksingerList.ContainsKey(SelectedItem.Music_SingerNameTwo))
                                 {
-                                    MusicStateList.Ins.BlackList[SelectedItem.Music_SingerNameTwo] = "";
+                                    MusicStateList.Ins.BlacksingerList[SelectedItem.Music_SingerNameTwo] = "";
                                 }
                         if (!ValidHelper.IsNull(SelectedItem.Music_SingerNameThree))
                             if (_localAccess.AddBackList(SelectedItem.Music_SingerNameThree, 2))
                                 if (!MusicStateList.Ins.BlacksingerList.ContainsKey(SelectedItem.Music_SingerNameThree))
                                 {
-                                    MusicStateList.Ins.BlackList[SelectedItem.Music_SingerNameThree] = "";
+                                    MusicStateList.Ins.BlacksingerList[SelectedItem.Music_SingerNameThree] = "";
                                 }
 
                         if (!ValidHelper.IsNull(SelectedItem.Music_SingerNameFour))
                             if (_localAccess.AddBackList(SelectedItem.Music_SingerNameFour, 2))
                                 if (!MusicStateList.Ins.BlacksingerList.ContainsKey(SelectedItem.Music_SingerNameFour))
                                 {
-                                    MusicStateList.Ins.BlackList[SelectedItem.Music_SingerNameFour] = "";
+                                    MusicStateList.Ins.BlacksingerList[SelectedItem.Music_SingerNameFour] = "";
                                 }
                      
                         Query();
@@ -758,13 +758,13 @@ namespace Cloud.ViewModes.Client
                     {
                         if (BlackType == 1)
                         {
-                            if (!(MusicStateList.Ins.BlackList.ContainsKey(SelectedItem.Music_No)))
-                                MusicStateList.Ins.BlackList.Remove(record.Substring(0, 7));
+                            if (!(MusicStateList.Ins.BlackList.ContainsKey(record.Substring(0, 7))))
+                                MusicStateList.Ins.BlackList[record.Substring(0, 7)] = "";
                         }
                         else
                         {
                             if (!MusicStateList.Ins.BlacksingerList.ContainsKey(record))
-                                MusicStateList.Ins.BlackList[record] = "";
+                                MusicStateList.Ins.BlacksingerList[record] = "";
                         }
                       
                     }
