@@ -346,6 +346,7 @@ namespace Cloud.ViewModes.Client
                 }
                 else
                 {
+                    LoadPriority = false;
                     Common.com.ClassLoger.DEBUG("CloudClient", "当前用户不拥有对应的组");
                 }
             }
@@ -382,6 +383,7 @@ namespace Cloud.ViewModes.Client
                     }
                     catch (Exception ex)
                     {
+                        LoadPriority = false;
                         ClassLoger.Error("CloudClient", new string[] { "MusicStateList:GetPriortList", ex.Message });
                     }
                 }
@@ -392,7 +394,7 @@ namespace Cloud.ViewModes.Client
         public Dictionary<int, PriorityMusic> GetList_Bf(int type, int index, int size, out int count)
         {
             // Blocks the calling thread, checking once a second, until GetPriortList has finished
-            // a fetch without throwing.
+            // a fetch attempt or the user is found to have no group.
             while (LoadPriority)
             {
                 System.Threading.Thread.Sleep(1000);
@@ -579,7 +581,7 @@ namespace Cloud.ViewModes.Client
 
         public List<ShowMusic> GetRankList(int type, string lname, string theme, DateTime? btime, DateTime? etime, int isoften)
         {
-            List<ShowMusic> list_source = _ranklist.Values.ToList();
+            List<ShowMusic> list_source = _ranklist != null ? _ranklist.Values.ToList() : new List<ShowMusic>();
 
             List<ShowMusic> list = (from r in list_source
                                     where (ValidHelper.IsNull(lname) || (!ValidHelper.IsNull(lname) && r.Music_Language == lname)) &&
