@@ -375,10 +375,10 @@ namespace Cloud.ViewModes.Client
 
                 }
             }
-            // From here Setting and the global setting are the same object, so later edits on this
-            // screen change the global settings directly. If SaveSetting then throws, the global
-            // setting still holds this object.
-            ClientSettingHelper.Setting = Setting;
+            // The global setting receives a copy, so later edits on this screen do not change it
+            // until the next save. If SaveSetting then throws, the global setting still holds
+            // that copy.
+            ClientSettingHelper.Setting = Query(Setting);
             try
             {
                 // Any exception from saving is reported as a local database connection failure.
@@ -485,6 +485,7 @@ namespace Cloud.ViewModes.Client
                 // Ensures a single trailing backslash. A drive root such as "D:\" already ends
                 // with one.
                 LocalPath = LocalPath.EndsWith("\\") ? LocalPath : LocalPath + "\\";
+                Setting.MainPath = LocalPath;
             }
         }
     }
