@@ -411,14 +411,21 @@ namespace Cloud.ViewModes.Client
             uploadmusic.Upload_Singer = UplaodMusicSinger;
             try
             {
-                // The result is kept in success, but it does not change what happens next.
+                // A false result is shown to the user below.
                 success = _umAccess.AddUploadMusic(uploadmusic, Global.Instance.StoreId);
             }
             catch (Exception ex)
             {
-                // A failure is only logged. The command ends with no message shown on screen.
+                // A failure is logged and a message is shown on screen.
                 Common.com.ClassLoger.Error("CloudClient", "UploadMusicViewModel.AddUploadMusic()" + ex.Message);
+                this.ErrorMsg = "保存失败";
+                IsVisible = Visibility.Visible;
                 return;
+            }
+            if (!success)
+            {
+                this.ErrorMsg = "保存失败";
+                IsVisible = Visibility.Visible;
             }
         }
         private void OpenFile()
