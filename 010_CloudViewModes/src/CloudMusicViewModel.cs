@@ -926,6 +926,7 @@ namespace Cloud.ViewModes
             // in this branch.
             if (SelectedItem == null)//选中下载
             {
+                if (Musics == null) { return; }
                 foreach (var m in Musics)
                 {
                     if (m.IsChecked == true)
