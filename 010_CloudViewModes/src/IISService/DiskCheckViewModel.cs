@@ -112,12 +112,22 @@ namespace Cloud.ViewModes.IISService
                 {
                     Dictionary<string, object> jt;
                     ArrayList arr;
+                    long lastsize = -1;
                     do
                     {
                         jt = JsonHelper.DeserializeObject<Dictionary<string, object>>(HttpUtils.Ins.GET(string.Format("http://{0}:21455/disk/filelength?file={1}", item.ip, filepath), times * 1000));
                         if ((jt == null) || (jt["code"].ToString() != "1"))
                             break;
                         arr = (ArrayList)jt["matches"];
+                        if (arr.Count > 0)
+                        {
+                            long cursize = Convert.ToInt64(((Dictionary<string, object>)arr[0])["size"]);
+                            if (cursize <= lastsize)
+                                break;
+                            lastsize = cursize;
+                            if (cursize < FileLength)
+                                System.Threading.Thread.Sleep(times * 1000);
+                        }
                     }
                     while (arr.Count > 0 && Convert.ToInt64(((Dictionary<string, object>)arr[0])["size"]) < FileLength);
                 }
