@@ -340,6 +340,10 @@ namespace Cloud.ViewModes
             DownColdMusics = new ObservableCollection<ShowMusic>();
             if (null == SelectedItem)  //判断选中单个还是集合
             {
+                if (Musics == null)
+                {
+                    return;
+                }
                 foreach (var music in Musics)
                 {
                     if (music.IsChecked)
@@ -377,6 +381,10 @@ namespace Cloud.ViewModes
         /// </summary>
         private void DownColdMusicALL()
         {
+            if (Musics == null)
+            {
+                return;
+            }
             if (Musics.Where(s => s.IsChecked).Count() == 0)
             {
                 ShowMessageBox(this, new MessageBoxArgs("请选择下载任务", "提示", CustomBoxButtons.Ok, CustomBoxIcon.Info));
