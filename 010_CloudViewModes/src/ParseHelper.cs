@@ -137,8 +137,8 @@ namespace Cloud.ViewModes
                                 line = line.TrimEnd('|');
                                 string[] vals = line.Split('|');
                                 // Every alternative reduces to vals.Length >= 18. When type is not
-                                // 1, vals[18] is also read, so such a row needs 19 fields. With
-                                // exactly 18 the index throws and stops the parse.
+                                // 1, vals[18] is also read when present. With exactly 18 fields
+                                // the humming value falls back to "0".
                                 if (vals.Length >= 18|| vals.Length >= 19 || vals.Length >= 20 || vals.Length >= 21)  
                                 {
                                     string SName = vals[1];
@@ -296,7 +296,7 @@ namespace Cloud.ViewModes
                                     // Music_Humming ends up "0" and Music_PinYin "".
                                     if (type != 1)
                                     {
-                                        hanyuval = vals[18];
+                                        hanyuval = vals.Length > 18 ? vals[18] : "";
                                         if (vals.Length > 19)
                                         {
                                             pinyin = vals[19];
@@ -339,7 +339,7 @@ namespace Cloud.ViewModes
                                     if (File.Exists(musiclyric))
                                     {
                                         //读歌词
-                                        using (FileStream fs = File.Open(musiclyric, FileMode.Open))
+                                        using (FileStream fs = File.Open(musiclyric, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                                         {
                                             using (StreamReader sr = new StreamReader(fs, Encoding.Default))
                                             {
