@@ -836,7 +836,7 @@ namespace Cloud.ViewModes
             {
                 // With no selected song, the cold list takes every page song with IsChecked_Cen
                 // set, and the panel is not shown.
-                foreach (ShowMusic o in Musics)
+                foreach (ShowMusic o in Musics ?? Enumerable.Empty<ShowMusic>())
                 {
                     if (o.IsChecked_Cen)
                     {
