@@ -174,8 +174,10 @@ namespace Cloud.ViewModes.Tools
             }
             catch (Exception ex)
             {
-                // Send failures are only logged.
+                // Send failures are logged and reported to the user.
                 Common.com.ClassLoger.Error("CloudClient", "检测--InstallCheckViewModel.SendMsg()" + ex.Message);
+                System.Windows.MessageBox.Show("检测结果提交失败！");
+                return null;
             }
 
             System.Windows.MessageBox.Show("检测结果提交成功！");
