@@ -59,7 +59,11 @@ namespace Cloud.ViewModes.ViewService
                     Version haveDownVersion = null;
                     if (File.Exists(upPath))
                     {
-                        haveDownVersion = new Version(FileVersionInfo.GetVersionInfo(upPath).FileVersion);
+                        if (!Version.TryParse(FileVersionInfo.GetVersionInfo(upPath).FileVersion, out haveDownVersion))
+                        {
+                            haveDownVersion = null;
+                            File.Delete(upPath);
+                        }
                     }
 
                     Version curVersion = new Version(version);
