@@ -389,7 +389,7 @@ namespace Cloud.ViewModes.ViewService
                     // Lines with fewer than 22 fields are skipped. The dbtype 2 branch reads up to
                     // index 21.
                     if (sinfo.Length < 22) continue;
-                    if (DataBaseCommon.Int.dbtype == 1)
+                    if (DataBaseCommon.Int.dbtype == 1 && sinfo.Length > 22)
                     {
                         string Music_Theme = sinfo[22];
                         // A restriction of "0" or empty means unrestricted. Otherwise the comma
@@ -768,17 +768,20 @@ namespace Cloud.ViewModes.ViewService
                 _localaccess.Karaok_ImportSinger("Cloud_sp_ImportMedaiMeta");
                 _musicaccess.ImportMediaTruncate("ImprotMediameta");
                 //清空相应数据，回收内存
-                importdt.Clear();
-                recordDt.Clear();
                 AllMediasList.Clear();
                 AllMusicRecord.Clear();
                 AllBlackList.Clear();
                 MediaMetaDic.Clear();
-                ImprotMediaMeta.Clear();
             }
             catch (Exception ex)
             {
                 Common.com.ClassLoger.Error("CloudIISSerivces", new string[] { "PushInserMusic", ex.Message });
+            }
+            finally
+            {
+                importdt.Clear();
+                recordDt.Clear();
+                ImprotMediaMeta.Clear();
             }
             // count is filled only by Karaok_Import. Otherwise, and after an exception, it stays 0
             // or its partial value.
