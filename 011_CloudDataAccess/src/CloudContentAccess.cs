@@ -294,7 +294,7 @@ namespace Cloud.DataAccess
         /// </summary>
         public bool AddMusicShadow(musictask model)
         {
-            DelMusicShadow(ValidHelper.TryToInt(model.tasktime, -1));
+            DelMusicShadow(ValidHelper.TryToInt(model.taskname, -1));
             string sql = "insert into Cloud_MusicShadow (shadow_no,savepath,music_type) values(@no,@savepath,@type)";
             IDataParameter[] parameters = null;
             if (DataBaseCommon.Int.dbtype == 1)
