@@ -194,9 +194,9 @@ namespace Cloud.DataAccess
                     DataColumn column = table.Columns[i];
                     if (i != 0) sb_.Append(","); //加分隔符
                     string dataStr = ValidHelper.ToStr(data[column]);
-                    // Only string columns containing a comma or a quote get quoted. For example,
+                    // Only string columns containing a comma, a quote or a line break get quoted. For example,
                     // a,"b" is written as "a,""b""".
-                    if (column.DataType == typeof(string) && (data[column].ToString().Contains(",") || data[column].ToString().Contains("\"")))
+                    if (column.DataType == typeof(string) && (data[column].ToString().Contains(",") || data[column].ToString().Contains("\"") || data[column].ToString().Contains("\n") || data[column].ToString().Contains("\r")))
                     {
                         sb_.Append("\"" + dataStr.Replace("\"", "\"\"") + "\"");  //包含英文逗号或引号的用英文双引号包含
                     }
