@@ -93,11 +93,22 @@ namespace Cloud.DataAccess
         }
         public int Karaok_DelMedia(string no)
         {
-            SqlParameter[] parameters = {   
+            if (DataBaseCommon.Int.dbtype == 1)
+            {
+                SqlParameter[] parameters = {   
                                     new SqlParameter("@no", no)
                                     };
-            int rowAffect;
-            return DataBaseCommon.Int.RunProcedure("cloud_sp_delmedia", parameters, out rowAffect);
+                int rowAffect;
+                return DataBaseCommon.Int.RunProcedure("cloud_sp_delmedia", parameters, out rowAffect);
+            }
+            else
+            {
+                MySqlParameter[] parameters = {   
+                                    new MySqlParameter("@no", no)
+                                    };
+                int rowAffect;
+                return DataBaseCommon.Int.RunProcedure("cloud_sp_delmedia", parameters, out rowAffect);
+            }
         }
 
         public ObservableCollection<ShowDeleteMusic> Karaok_GetAllMeidas()
