@@ -112,7 +112,7 @@ namespace Cloud.DataAccess
             {
                 using (SqlBulkCopy bulk = new SqlBulkCopy(Thunder.Ins.Karaok.connstring))
                 {
-                    bulk.DestinationTableName = "Cloud_MusicInfo";
+                    bulk.DestinationTableName = TableName;
                     foreach (DataColumn item in dt.Columns)
                     {
                         bulk.ColumnMappings.Add(item.ColumnName, item.ColumnName);
@@ -670,8 +670,8 @@ namespace Cloud.DataAccess
         /// <returns></returns>
         public void Karaok_Import(DataTable dt, List<KaraokMediaField> list, out int addcount, out int samecount, out int modifiycount)
         {
-            // The counts stay 0 whenever any step throws, because the exception is swallowed
-            // below.
+            // The counts stay 0 whenever any step throws, because the exception is caught and
+            // logged below.
             addcount = 0; samecount = 0; modifiycount = 0;
             try
             {
@@ -702,8 +702,9 @@ namespace Cloud.DataAccess
                 modifiycount = Convert.ToInt32(parameters[3].Value);
                 DataBaseCommon.Int.RunProcedure("sp_sequence", new IDataParameter[] { }, 1500, out returnValue);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ClassLoger.Error("CloudMusicService", "LocalAccess:Karaok_Import()", e.Message);
             }
         }
 
