@@ -500,7 +500,8 @@ namespace Cloud.DataAccess
             if (DataBaseCommon.Int.dbtype == 1)
             {
                 strsql = @"IF Object_id('movie') is NOT NULL begin select * from movie where id=@id end";
-                DataTable dt = DataBaseCommon.Int.Query(strsql, new SqlParameter("@id", movieid)).Tables[0];
+                DataSet ds = DataBaseCommon.Int.Query(strsql, new SqlParameter("@id", movieid));
+                DataTable dt = (ds != null && ds.Tables.Count > 0) ? ds.Tables[0] : null;
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     // Rows from the local table skip the duration suffix, About prefix and
