@@ -405,12 +405,18 @@ namespace Cloud.DataAccess
         public p2pShareSetting GetP2PShareSetting()
         {
 
-            string URL = EndPoint.P2PServicesAPI;
-            JsonT<p2pShareSetting> result = JsonHelper.DeserializeObject<JsonT<p2pShareSetting>>(
-                HttpUtils.Ins.GET(URL, "op=p2psetting", 5000, null));
-            if (result.code == 1)
+            try
             {
-                return result.result;
+                string URL = EndPoint.P2PServicesAPI;
+                JsonT<p2pShareSetting> result = JsonHelper.DeserializeObject<JsonT<p2pShareSetting>>(
+                    HttpUtils.Ins.GET(URL, "op=p2psetting", 5000, null));
+                if (result.code == 1)
+                {
+                    return result.result;
+                }
+            }
+            catch
+            {
             }
             return new p2pShareSetting()
             {
