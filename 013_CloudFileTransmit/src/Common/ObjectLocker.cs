@@ -21,6 +21,7 @@ namespace Cloud.FileTransmit.Common
 
         public void Dispose()
         {
+            Monitor.Exit(this.obj);
         }
 
         #endregion
