@@ -41,6 +41,16 @@ namespace Cloud.FileTransmit.EmuleDownLoad
             ServicePointManager.DefaultConnectionLimit = Math.Max(ServicePointManager.DefaultConnectionLimit, 1000);
         }
 
+        /// <summary>退出引擎: 停下全部任务</summary>
+        public static void ExiteMule()
+        {
+            List<PartTask> all;
+            lock (sync)
+                all = tasks.Values.ToList();
+            foreach (PartTask t in all)
+                Halt(t);
+        }
+
         public static void SetDownloadBuffer(uint kb) { bufferKB = kb; }
 
         public static void SetDownloadRate(uint kbPerSecond) { rateKB = kbPerSecond; }

@@ -1010,7 +1010,14 @@ namespace Cloud.FileTransmit.DownManage
             #region Emule退出回收
             try
             {
-                Cloud.FileTransmit.ThunderDown.ThunderDownHelper.ExiteMule();
+                if (Engine == DownLoadEngine.EmuleEngine)
+                {
+                    EmuleDownHelper.ExiteMule();
+                }
+                else
+                {
+                    Cloud.FileTransmit.ThunderDown.ThunderDownHelper.ExiteMule();
+                }
             }
             catch (Exception ex)
             {
