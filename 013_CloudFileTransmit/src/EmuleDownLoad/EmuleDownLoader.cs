@@ -325,10 +325,11 @@ namespace Cloud.FileTransmit.EmuleDownLoad
         {
             if (timercall == null)
                 timercall = new TimerCallback(Compute);
+            pollRound++;
             if (isref)
             {
               
-                  _timer = new Timer(timercall, null, 0, 0);
+                  _timer = new Timer(timercall, pollRound, 0, 0);
                     
             }
             else
@@ -341,6 +342,7 @@ namespace Cloud.FileTransmit.EmuleDownLoad
         }
 
         int errorcount = 0;
+        private volatile int pollRound;
         /// <summary>
         /// One polling round: two queries 2000 ms apart give Rate in bytes per millisecond, e.g.
         /// 200000 more bytes over 2000 ms gives 100.
@@ -353,6 +355,8 @@ namespace Cloud.FileTransmit.EmuleDownLoad
                 EmuleResult ret1 = QueryTaskInfo();
                 UInt64 reced1 = RecSize;
                 System.Threading.Thread.Sleep(2000);
+                if (!(state is int) || (int)state != pollRound)
+                    return;
                 EmuleResult ret2 = QueryTaskInfo();
                 UInt64 reced2 = RecSize;
 
@@ -476,9 +480,9 @@ namespace Cloud.FileTransmit.EmuleDownLoad
 
             // Only empty or zero status keeps polling; any other status, or an exception above,
             // ends the cycle with Rate 0.
-            if (Tstatus == EPartFileStatus.PS_EMPTY || (int)Tstatus == 0)
+            if ((Tstatus == EPartFileStatus.PS_EMPTY || (int)Tstatus == 0) && state is int && (int)state == pollRound)
             {
-                _timer = new Timer(timercall, null, 0,0);
+                _timer = new Timer(timercall, state, 0,0);
             }
             else
                 Rate = 0;
@@ -496,12 +500,12 @@ namespace Cloud.FileTransmit.EmuleDownLoad
         {
             lock (locker)
             {
+                if (Tstatus != EPartFileStatus.PS_PAUSED)
+                    StopTask();
                 // Set under the lock so any operation waiting on locker sees it and returns at
                 // once.
                 isDispose = true;
             }
-            if (Tstatus != EPartFileStatus.PS_PAUSED)
-                StopTask();
             Tstatus = EPartFileStatus.PS_PAUSED;
             if (_timer != null)
                 _timer.Dispose();

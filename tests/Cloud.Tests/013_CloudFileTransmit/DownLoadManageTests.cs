@@ -117,6 +117,28 @@ namespace Cloud.Tests.FileTransmit
             }
         }
 
+        /// <summary>释放下载对象 (客户端退出时 DownLoadManage 逐个释放) 也停下引擎里的任务</summary>
+        [Fact]
+        public void DisposeStopsTheEngineTask()
+        {
+            DownLoadManage m = DownLoadManage.Instance;
+            DownLoaderAbs dl = Add("ab12.mpg", 14);
+            try
+            {
+                Assert.Equal(1, m.ContinueTask(dl));
+                WaitFor(() => dl.RecSize == (ulong)song.Length / 2, 20);
+                dl.Dispose();
+                EPartFileStatus status = EPartFileStatus.PS_EMPTY;
+                ulong size = 0, received = 0;
+                Assert.Equal(EmuleResult.OPERATION_SUCCESS, EmuleDownHelper.GetTaskInfo((uint)dl.TaskId, ref status, ref size, ref received));
+                Assert.Equal(EPartFileStatus.PS_PAUSED, status);
+            }
+            finally
+            {
+                m.DeleteDown(dl, 1);
+            }
+        }
+
         /// <summary>引擎对 404 保持"连接中", 加载器查链接后报失效, Url 清空; 删除任务去掉残片</summary>
         [Fact]
         public void DeadLinkIsReportedFailedAndDeleteRemovesPartFiles()
