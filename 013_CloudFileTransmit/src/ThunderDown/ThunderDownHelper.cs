@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace Cloud.FileTransmit.ThunderDown
 {
@@ -155,7 +156,7 @@ namespace Cloud.FileTransmit.ThunderDown
         /// <param name="ullFileSize"></param>
         /// <returns></returns>
         [DllImport("thunder.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int NotifyHubDeleted(string lpwszFullPath, ref byte[] pbyCid, ulong ullFileSize);
+        public static extern int NotifyHubDeleted(string lpwszFullPath, byte[] pbyCid, ulong ullFileSize);
 
         /// <summary>
         /// 通知Hub，文件移动了。此api会阻塞，建议Client模块异步调用。
@@ -166,7 +167,7 @@ namespace Cloud.FileTransmit.ThunderDown
         /// <param name="dwFileSize"></param>
         /// <returns></returns>
         [DllImport("thunder.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int NotifyHubMoved(string lpwszFullPath, string lpwszNewPath, ref byte[] pbyCid, uint dwFileSize);
+        public static extern int NotifyHubMoved(string lpwszFullPath, string lpwszNewPath, byte[] pbyCid, uint dwFileSize);
 
         /// <summary>
         /// 更新data文件路径.
@@ -250,7 +251,7 @@ namespace Cloud.FileTransmit.ThunderDown
         /// <param name="pdwUrlLength"></param>
         /// <returns></returns>
         [DllImport("thunder.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int UrlInfoToString(ref url_info uinfo, string lpwszUrl, ref ulong pdwUrlLength);
+        public static extern int UrlInfoToString(ref url_info uinfo, StringBuilder lpwszUrl, ref ulong pdwUrlLength);
 
         /// <summary>
         /// 解析文件名
@@ -260,7 +261,7 @@ namespace Cloud.FileTransmit.ThunderDown
         /// <param name="lpwszFullPath"></param>
         /// <returns></returns>
         [DllImport("thunder.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int ParseFileName(string lpwResult, ref ulong pdwResult, string lpwszFullPath);
+        public static extern int ParseFileName(StringBuilder lpwResult, ref ulong pdwResult, string lpwszFullPath);
 
         /// <summary>
         /// 获取此节点的UID
@@ -268,6 +269,6 @@ namespace Cloud.FileTransmit.ThunderDown
         /// <param name="pbyPeerId"></param>
         /// <returns></returns>
         [DllImport("thunder.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int GetPeerId(ref byte[] pbyPeerId);
+        public static extern int GetPeerId([Out] byte[] pbyPeerId);
     }
 }
