@@ -421,8 +421,11 @@ namespace Cloud.FileTransmit.ThunderDown
                     if (ThunderDownHelper.UpdateDataFile(tempFileName, Url, referUrl) == 0 &&
                     ThunderDownHelper.DeleteTask(TaskId))
                     {
-                        DownloadToFile(true);
-                        RefDownStatus = true;
+                        EmuleResult result = DownloadToFile(true);
+                        if (result != EmuleResult.OPERATION_SUCCESS)
+                        {
+                            return result == EmuleResult.FILE_EXISTS ? EmuleResult.OPERATION_SUCCESS : result;
+                        }
                         Tstatus = EPartFileStatus.PS_EMPTY;
                         return EmuleResult.OPERATION_SUCCESS;
                     }
@@ -451,6 +454,7 @@ namespace Cloud.FileTransmit.ThunderDown
                 StopTask();
             }
             Tstatus = EPartFileStatus.PS_PAUSED;
+            RefDownStatus = false;
             if (_timer != null)
             {
                 _timer.Dispose();
@@ -491,7 +495,10 @@ namespace Cloud.FileTransmit.ThunderDown
             catch (WebException error)
             {
                 res = error.Response as HttpWebResponse;
-                retcode = res.StatusCode;
+                if (res != null)
+                {
+                    retcode = res.StatusCode;
+                }
             }
             catch (Exception)
             {
@@ -645,6 +652,7 @@ namespace Cloud.FileTransmit.ThunderDown
                     // polling, because DeleteTask already cleared RefDownStatus.
                     DeleteTask(false);
                     TaskId = 0;
+                    Tstatus = EPartFileStatus.PS_COMPLETE;
                     if (DownLoadComplete != null)
                     {
                         global::Common.com.ClassLoger.DEBUG("ThunderDownLoader", "执行下载完成事件");
