@@ -650,7 +650,7 @@ namespace Cloud.UpdateSong
         public DataTable GetCanDelMove(VideoServer video)
         {
             string strSql = "select * from cloud_CanMove where [state]=1 and [type]=@type";
-            return Query(strSql, CommandType.Text, new SqlParameter("@type", video.IsMain));
+            return Query(strSql, CommandType.Text, new SqlParameter("@type", video.IsMain == 1 ? 0 : 1));
         }
 
         /// <summary>
