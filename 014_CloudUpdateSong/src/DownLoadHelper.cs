@@ -621,9 +621,9 @@ namespace Cloud.UpdateSong
                             string jsp1 = savepath.Substring(0, 1).ToUpper();
 
                             // The letter is swapped only for songs flagged Ischangedriver on a
-                            // server where isChangeServer is set. jsp1 must then be a key of
+                            // server where isChangeServer is set, and only when jsp1 is a key of
                             // driverDict.
-                            if ((isChangeServer == true && item.Ischangedriver))//视频服务器盘符变化过
+                            if ((isChangeServer == true && item.Ischangedriver && driverDict.ContainsKey(jsp1)))//视频服务器盘符变化过
                             {
                                 //替换对应的歌曲盘符信息 
                                 savepath = driverDict[jsp1] + savepath.Substring(1);
