@@ -112,7 +112,7 @@ namespace Cloud.UpdateSong
 
                     {
 
-                        if (!File.Exists(savePath))
+                        if (lendposAll == 0)
 
                         {
 
@@ -122,9 +122,9 @@ namespace Cloud.UpdateSong
 
                                 // The file is pre-sized to the reported length before the first
                                 // flush. If the server sends no length, ContentLength is -1 and
-                                // SetLength throws, which sends control to the catch block and
-                                // deletes the file.
-                                a.SetLength(httpWebResponse.ContentLength);
+                                // the file is left to grow as it is written.
+                                if (httpWebResponse.ContentLength >= 0)
+                                    a.SetLength(httpWebResponse.ContentLength);
 
                             }
 
@@ -182,7 +182,7 @@ namespace Cloud.UpdateSong
 
                 {
 
-                    using (FileStream fs = File.Open(savePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+                    using (FileStream fs = File.Open(savePath, lendposAll == 0 ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
                     {
 
                         fs.Seek(lendposAll, SeekOrigin.Begin);
