@@ -17,10 +17,11 @@ namespace Cloud.Nginx
             string SrvIP = "";
             string SrvPort = "";
             Thread thCurrentThread = Thread.CurrentThread;
+            Socket sock = null;
 
             try
             {
-                Socket sock = tcpl.AcceptSocket();
+                sock = tcpl.AcceptSocket();
                 SrvIP = ((IPEndPoint)sock.LocalEndPoint).Address.ToString();
                 SrvPort = ((IPEndPoint)sock.LocalEndPoint).Port.ToString();
                 ClientIP = ((IPEndPoint)sock.RemoteEndPoint).Address.ToString();
@@ -53,11 +54,13 @@ namespace Cloud.Nginx
             {
                 Console.WriteLine(String.Format(SrvMain.strGMTDateTime() + " Closed ID=[{0}] {1}:{2}->{3}:{4} :Client Closed", thCurrentThread.Name,ClientIP, ClientPort,SrvIP,SrvPort));
                 Console.WriteLine(se.Message);
+                if (sock != null) sock.Close();
                 thCurrentThread.Abort();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                if (sock != null) sock.Close();
                 thCurrentThread.Abort();
             }
 
