@@ -56,7 +56,7 @@ namespace Cloud.Nginx
                     sockSendData.Send(contentbuf, 0, sendlen, 0);
 
                 }
-                while (fs.Position != start + length);
+                while (sendlen > 0 && fs.Position != start + length);
 
                 if (fs.Name.IndexOf(aSrvInfo.cacheDIR) >= 0)
                 {
@@ -249,10 +249,9 @@ namespace Cloud.Nginx
                 head = encAscii.GetBytes((headval + "\r\n").ToCharArray());
                 sockSendData.Send(head, 0, head.Length, 0);
 
-                byte[] html = encAscii.GetBytes("<html><title>error</title><body>你请求的页面不存在</body></html>");
-
-
-                sockSendData.Send(html, 0, html.Length, 0);
+                headval = "Location: http://" + sockSendData.LocalEndPoint.ToString() + "/" + aSrvInfo.nopage;
+                head = encAscii.GetBytes((headval + "\r\n").ToCharArray());
+                sockSendData.Send(head, 0, head.Length, 0);
 
             }
             catch (ArgumentException ae)

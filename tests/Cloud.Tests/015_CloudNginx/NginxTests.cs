@@ -93,6 +93,22 @@ namespace Cloud.Tests.Nginx
             Assert.EndsWith("\r\n\r\nktv", r[1]);
         }
 
+        /// <summary>Range 的终点超过文件: 发出文件余下的部分, 然后关闭连接 (不在读不到数据时空转)</summary>
+        [Fact]
+        public void Range_past_the_end_sends_the_rest_of_the_file_and_closes()
+        {
+            Host.AcceptOne();
+            using (TcpClient client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, int.Parse(EndPoint.Split(':')[1]));
+                client.ReceiveTimeout = 10000;
+                NetworkStream ns = client.GetStream();
+                byte[] req = Encoding.ASCII.GetBytes("GET /8001234.mpg HTTP/1.1\r\nRange: bytes=6-100\r\n\r\n");
+                ns.Write(req, 0, req.Length);
+                Assert.EndsWith("\r\n\r\nktv song", new StreamReader(ns, Encoding.ASCII).ReadToEnd());
+            }
+        }
+
         [Fact]
         public void Missing_file_returns_the_404_page()
         {
