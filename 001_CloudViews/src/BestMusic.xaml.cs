@@ -31,7 +31,9 @@ namespace Cloud.Views
         private void AnsyLoad()
         {
             vm = MusicSortViewModel.Instance;
+            vm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(vm_LoadComplete);
             vm.LoadComplete += new EventHandler<CustomEventArgs<int>>(vm_LoadComplete);
+            vm.OnShowMessageBox -= new EventHandler<Cloud.Foundations.MessageBoxArgs>(OnShowTip);
             vm.OnShowMessageBox += new EventHandler<Cloud.Foundations.MessageBoxArgs>(OnShowTip);
             this.Dispatcher.BeginInvoke(new LoadDel(AnsyLoadDel));
         }

@@ -32,7 +32,9 @@ namespace Cloud.Views
         {
             // This is the same instance the music page uses for its block and unblock menu.
             blvm = BlackListViewModel.Instance;
+            blvm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(blvm_LoadComplete);
             blvm.LoadComplete += new EventHandler<CustomEventArgs<int>>(blvm_LoadComplete);
+            blvm.OnShowMessageBox -= new EventHandler<Foundations.MessageBoxArgs>(OnShowTip);
             blvm.OnShowMessageBox+=new EventHandler<Foundations.MessageBoxArgs>(OnShowTip);
             blvm.ShowPage();
             this.Dispatcher.BeginInvoke(new LoadDel(AnsyLoadDel));

@@ -77,9 +77,13 @@ namespace Cloud.Views
 
         private void AnsyLoad()
         {
+            nmvm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
             nmvm.LoadComplete += new EventHandler<CustomEventArgs<int>>(nmvm_LoadComplete);
+            nmvm.SearchComplete -= new EventHandler<EventArgs>(nmvm_SearchComplete);
             nmvm.SearchComplete += new EventHandler<EventArgs>(nmvm_SearchComplete);
+            nmvm.GetCountComplete -= new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
             nmvm.GetCountComplete += new EventHandler<CustomEventArgs<int>>(nmvm_GetCountComplete);
+            nmvm.OnShowMessageBox -= OnShowTip;
             nmvm.OnShowMessageBox += OnShowTip;
             nmvm.ShowPage();
             this.Dispatcher.BeginInvoke(new LoadDel(AnsyLoadDel));

@@ -31,6 +31,7 @@ namespace Cloud.Views
         private void AnsyLoad()
         {
             vm = QueryResultViewModel.Instance;
+            vm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(vm_LoadComplete);
             vm.LoadComplete += new EventHandler<CustomEventArgs<int>>(vm_LoadComplete);
             this.Dispatcher.BeginInvoke(new LoadDel(AnsyLoadDel));
         }

@@ -40,6 +40,7 @@ namespace Cloud.Views
         void AnsyLoad()
         {
             slvm = Cloud.ViewModes.Client.SingerListViewModel.Instance;
+            slvm.LoadComplete -= new EventHandler<CustomEventArgs<int>>(slvm_LoadComplete);
             slvm.LoadComplete += new EventHandler<CustomEventArgs<int>>(slvm_LoadComplete);
 
             qrvm = Cloud.ViewModes.Client.QueryResultViewModel.Instance;
