@@ -22,8 +22,9 @@ namespace Cloud.DataAccess.local
                 ClassLoger.DEBUG("LinuxMediaAccess", new string[] { "addactors", string.Format("启动加歌星,歌星编号{0}", s.Singer_Id) });
                 // Despite its name, sql holds a JSON body. Every value, including the numeric id,
                 // is sent as a quoted string.
-                string sql = "{\"actor_no\":\"" + JsonEscape(s.Singer_Id) + "\",\"actor_name\":\"" + JsonEscape(s.Singer_Name) + "\",\"actor_typename\":\"" + JsonEscape(s.Singer_TypeName) +
-                "\",\"actor_jianpin\":\"" + JsonEscape(s.Singer_JianPin) + "\",\"actor_pinyin\":\"" + JsonEscape(s.Singer_PinYin) + "\"}";
+                string sql = JsonHelper.SerializeObject(new Dictionary<string, string> {
+                    { "actor_no", s.Singer_Id.ToStr() }, { "actor_name", s.Singer_Name.ToStr() }, { "actor_typename", s.Singer_TypeName.ToStr() },
+                    { "actor_jianpin", s.Singer_JianPin.ToStr() }, { "actor_pinyin", s.Singer_PinYin.ToStr() } });
                 ClassLoger.DEBUG("加歌歌星内容", sql);
                 HttpUtils.Ins.POST(string.Format("{0}/sql/addActor", EndPoint.LinuxMuiscAPI), sql);
             }
@@ -55,17 +56,18 @@ namespace Cloud.DataAccess.local
                 }
                 // isnew is sent as "1" or "0". groupid and savepath go in as the groupid and
                 // filename fields.
-                string sql = "{\"iname\":\"" + JsonEscape(music.Music_Caption) + "\",\"lname\":\"" + JsonEscape(music.Music_Language) +
-                    "\",\"type1\":\"" + JsonEscape(music.Music_3d1) + "\",\"type2\":\"" + JsonEscape(music.Music_3d2) + "\",\"jianpin\":\"" + JsonEscape(music.Music_JianPin) +
-                    "\",\"pinyin\":\"" + JsonEscape(music.Music_PinYin) + "\",\"sname1\":\"" + JsonEscape(music.Music_SingerName) +
-                    "\",\"sname2\":\"" + JsonEscape(music.Music_SingerNameTwo) + "\",\"sname3\":\"" + JsonEscape(music.Music_SingerNameThree) +
-                    "\",\"sname4\":\"" + JsonEscape(music.Music_SingerNameFour) + "\",\"volume\":\"" + JsonEscape(music.Music_Volume) +
-                    "\",\"stroke\":\"" + JsonEscape(music.Music_Stroke) + "\",\"bihua\":\"" + JsonEscape(music.Music_Bihua) +
-                    "\",\"ztrack\":\"" + JsonEscape(music.Music_ZTrack) + "\",\"ytrack\":\"" + JsonEscape(music.Music_YTrack) +
-                    "\",\"isnew\":\"" + (music.Music_IsNew ? "1" : "0") + "\",\"ltype\":\"" + JsonEscape(music.Music_LanguageType) +
-                    "\",\"videoformat\":\"" + JsonEscape(music.Music_VideoFormat) + "\",\"audioformat\":\"" + JsonEscape(music.Music_AudioFormat) +
-                    "\",\"videotype\":\"" + JsonEscape(music.Music_VideoType) +
-                    "\",\"groupid\":\"" + groupid + "\",\"filename\":\"" + JsonEscape(savepath) + "\",\"serialno\":\"" + JsonEscape(music.Music_No) + "\",\"lyric\":\"" + JsonEscape(music.Music_Lyric) + "\"}";
+                string sql = JsonHelper.SerializeObject(new Dictionary<string, string> {
+                    { "iname", music.Music_Caption.ToStr() }, { "lname", music.Music_Language.ToStr() },
+                    { "type1", music.Music_3d1.ToStr() }, { "type2", music.Music_3d2.ToStr() }, { "jianpin", music.Music_JianPin.ToStr() },
+                    { "pinyin", music.Music_PinYin.ToStr() }, { "sname1", music.Music_SingerName.ToStr() },
+                    { "sname2", music.Music_SingerNameTwo.ToStr() }, { "sname3", music.Music_SingerNameThree.ToStr() },
+                    { "sname4", music.Music_SingerNameFour.ToStr() }, { "volume", music.Music_Volume.ToStr() },
+                    { "stroke", music.Music_Stroke.ToStr() }, { "bihua", music.Music_Bihua.ToStr() },
+                    { "ztrack", music.Music_ZTrack.ToStr() }, { "ytrack", music.Music_YTrack.ToStr() },
+                    { "isnew", music.Music_IsNew ? "1" : "0" }, { "ltype", music.Music_LanguageType.ToStr() },
+                    { "videoformat", music.Music_VideoFormat.ToStr() }, { "audioformat", music.Music_AudioFormat.ToStr() },
+                    { "videotype", music.Music_VideoType.ToStr() },
+                    { "groupid", groupid.ToStr() }, { "filename", savepath.ToStr() }, { "serialno", music.Music_No.ToStr() }, { "lyric", music.Music_Lyric.ToStr() } });
                 ClassLoger.DEBUG("加歌内容", sql);
                 HttpUtils.Ins.POST(string.Format("{0}/sql/addMusic", EndPoint.LinuxMuiscAPI), sql);
             }
@@ -75,24 +77,6 @@ namespace Cloud.DataAccess.local
                 return 0;
             }
             return 1;
-        }
-        private static string JsonEscape(object value)
-        {
-            if (value == null) return string.Empty;
-            var sb = new System.Text.StringBuilder();
-            foreach (char c in value.ToString())
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    default:
-                        if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
         }
         /// <summary>
         /// 删除Linux歌曲
