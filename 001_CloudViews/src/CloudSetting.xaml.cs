@@ -133,6 +133,8 @@ namespace Cloud.Views
 
         void CloudSetting_Closing(object sender, CancelEventArgs e)
         {
+            SettingViewModel.Int.OnShowMessageBox -= svm_OnShowMessageBox;
+            SettingViewModel.Int.SaveComplete -= svm_SaveComplete;
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

@@ -213,7 +213,7 @@ namespace Cloud.DataAccess
 
         /// <summary>
         /// Only servertype, taskpath and filemd5 are filled from the row. taskid and every other
-        /// field keep their default values.
+        /// field keep their default values, as do all fields when no row has that task id.
         /// </summary>
         public musictask GetTaskSave(int taskid)
         {
@@ -229,7 +229,7 @@ namespace Cloud.DataAccess
                 dts = DataBaseCommon.Int.Query(sql, new MySqlParameter[] { new MySqlParameter("@id", taskid) }).Tables[0];
 
             }
-            if (dts != null)
+            if (dts != null && dts.Rows.Count > 0)
             {
                 DataRow drs = dts.Rows[0];
                 int tasktype = ValidHelper.TryToInt(drs["tasktype"], -1);

@@ -832,7 +832,7 @@ namespace Cloud.DataAccess
                      new MySqlParameter("@actor_photo",Actormodel.Actor_photo),
                      new MySqlParameter("@actor_jianpin",Actormodel.Actor_jianpin),
                      new MySqlParameter("@actor_pinyin",Actormodel.Actor_pinyin),
-                     new MySqlParameter("@actor_id",Actormodel.Actor_pinyin)
+                     new MySqlParameter("@actor_id",Actormodel.Actor_no)
                 };
                     var ds = DataBaseCommon.Int.RunProcedure("cloud_sp_modifyactor", pars);
                     ds.Close();

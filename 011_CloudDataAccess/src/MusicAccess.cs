@@ -3049,10 +3049,13 @@ END ";
         public List<string> GetLoacPushMusic(int count)
         {
             List<string> list = new List<string>();
-            // TOP is SQL Server syntax, and this query has no MySQL branch. count is formatted
-            // into the text, so it must be a positive integer. The highest Music_count comes
-            // first.
+            // TOP is SQL Server syntax; MySQL takes LIMIT. count is formatted into the text, so it
+            // must be a positive integer. The highest Music_count comes first.
             string sql = string.Format(@"select top {0} music_no from Cloud_Musicinfo where Music_Operation=0 and Music_count>0 order by Music_count desc", count);
+            if (DataBaseCommon.Int.dbtype == 2)
+            {
+                sql = string.Format(@"select music_no from Cloud_Musicinfo where Music_Operation=0 and Music_count>0 order by Music_count desc limit {0}", count);
+            }
 
             DataTable dt = DataBaseCommon.Int.Query(sql).Tables[0];
             if (dt != null && dt.Rows.Count > 0)

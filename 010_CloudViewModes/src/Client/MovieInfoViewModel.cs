@@ -606,13 +606,8 @@ namespace Cloud.ViewModes.Client
             int PageCount = 0;
             try
             {
-                // A fresh page is fetched only when no list is held or the held list has fewer
-                // than 30 entries. Otherwise the held list and its MovieInfo objects are used
-                // again.
-                if (MovieInfoList == null || MovieInfoList.Count < 30)
-                {
-                    MovieInfoList = MusicStateList.Ins.GetPageMovieList(PageSize, PageIndex, out PageCount, movieState);
-                }
+                // Every call fetches the page for the current label and PageIndex.
+                MovieInfoList = MusicStateList.Ins.GetPageMovieList(PageSize, PageIndex, out PageCount, movieState);
                 if (PageIndex == 1)
                 {
                     this.PageCount = PageCount;

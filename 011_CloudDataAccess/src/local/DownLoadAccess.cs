@@ -635,7 +635,7 @@ namespace Cloud.DataAccess.local
                 // The next id is the current highest id plus one, read before the upsert and used
                 // only when a new row is inserted. Example: highest id 41 gives 42. With an empty
                 // table Rows[0] throws and the catch ends the call without saving anything.
-                System.Data.DataTable dt = DataBaseCommon.Int.Query("select top 1 SettingInfo_ID+1 from SystemSettingInfo order by SettingInfo_ID desc").Tables[0];
+                System.Data.DataTable dt = DataBaseCommon.Int.Query(DataBaseCommon.Int.dbtype == 2 ? "select SettingInfo_ID+1 from SystemSettingInfo order by SettingInfo_ID desc limit 1" : "select top 1 SettingInfo_ID+1 from SystemSettingInfo order by SettingInfo_ID desc").Tables[0];
                 if (dt != null)
                 {
                     int id = Common.com.ValidHelper.TryToInt(dt.Rows[0][0], -1);

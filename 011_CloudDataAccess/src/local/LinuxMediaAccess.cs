@@ -15,8 +15,8 @@ namespace Cloud.DataAccess.local
         /// </summary>
         public int addactors(Singer s)
         {
-            // Always returns 1, whether the POST succeeded or threw. Failures appear only in the
-            // error log.
+            // Returns 1 when the box answered the POST, 0 when it could not be reached or the POST
+            // threw. Failures also appear in the error log.
             try
             {
                 ClassLoger.DEBUG("LinuxMediaAccess", new string[] { "addactors", string.Format("启动加歌星,歌星编号{0}", s.Singer_Id) });
@@ -26,11 +26,15 @@ namespace Cloud.DataAccess.local
                     { "actor_no", s.Singer_Id.ToStr() }, { "actor_name", s.Singer_Name.ToStr() }, { "actor_typename", s.Singer_TypeName.ToStr() },
                     { "actor_jianpin", s.Singer_JianPin.ToStr() }, { "actor_pinyin", s.Singer_PinYin.ToStr() } });
                 ClassLoger.DEBUG("加歌歌星内容", sql);
-                HttpUtils.Ins.POST(string.Format("{0}/sql/addActor", EndPoint.LinuxMuiscAPI), sql);
+                if (HttpUtils.Ins.POST(string.Format("{0}/sql/addActor", EndPoint.LinuxMuiscAPI), sql) == null)
+                {
+                    return 0;
+                }
             }
             catch (Exception ex)
             {
                 ClassLoger.Error("LinuxMediaAccess", new string[] { "addactors", string.Format("加歌星失败,歌星编号{0}", s.Singer_Id) + ex.Message });
+                return 0;
             }
             return 1;
         }
@@ -45,13 +49,16 @@ namespace Cloud.DataAccess.local
         {
             try
             {
-                // Singers are pushed one POST each before the song. A failed singer is only logged
-                // inside addactors and does not stop the song. A null slist skips this step.
+                // Singers are pushed one POST each before the song. A failed singer stops the song,
+                // so no song refers to a singer the box lacks. A null slist skips this step.
                 if (slist != null)
                 {
                     foreach (var item in slist)
                     {
-                        addactors(item);
+                        if (addactors(item) == 0)
+                        {
+                            return 0;
+                        }
                     }
                 }
                 // isnew is sent as "1" or "0". groupid and savepath go in as the groupid and
@@ -69,7 +76,10 @@ namespace Cloud.DataAccess.local
                     { "videotype", music.Music_VideoType.ToStr() },
                     { "groupid", groupid.ToStr() }, { "filename", savepath.ToStr() }, { "serialno", music.Music_No.ToStr() }, { "lyric", music.Music_Lyric.ToStr() } });
                 ClassLoger.DEBUG("加歌内容", sql);
-                HttpUtils.Ins.POST(string.Format("{0}/sql/addMusic", EndPoint.LinuxMuiscAPI), sql);
+                if (HttpUtils.Ins.POST(string.Format("{0}/sql/addMusic", EndPoint.LinuxMuiscAPI), sql) == null)
+                {
+                    return 0;
+                }
             }
             catch (Exception ex)
             {

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Data;
 using System.Linq;
 using Cloud.DataAccess;
 using Cloud.DataAccess.local;
 using Cloud.ShowModels;
+using Cloud.ShowModels.Json;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Cloud.Tests.DataAccess
@@ -205,6 +209,62 @@ namespace Cloud.Tests.DataAccess
             a.RemoveDown("930001");
             Assert.DoesNotContain("930001.ts", a.GetNeedDownList(1));
             Assert.DoesNotContain("{\"MusicNo\":\"930001\"}", a.GetDownList());
+        }
+
+        [Fact]
+        public void Tasks_SavedTaskReadBackAndMissingIdGivesEmptyTask()
+        {
+            var ca = new CloudContentAccess();
+            int id = 950000 + new Random().Next(9999);
+            Assert.True(ca.TaskSaveSql(new musictask { taskid = id, taskpath = "/tmp/t.ts", filemd5 = "abc", tasktype = 1 }, 1));
+            var t = ca.GetTaskSave(id);
+            Assert.Equal(new object[] { "/tmp/t.ts", "abc", 1 }, new object[] { t.taskpath, t.filemd5, t.servertype });
+            Assert.True(ca.DelCloudTask(id));
+            Assert.Null(ca.GetTaskSave(id).taskpath);
+        }
+
+        /// <summary>SystemSettingInfo 按名字改值, 新名字以最大 id+1 插入</summary>
+        [Fact]
+        public void SystemSettinginfo_UpdatesByNameAndInsertsNewName()
+        {
+            var da = new DownLoadAccess();
+            Func<string, DataRowCollection> rows = n => DataBaseCommon.Int.Query("select SettingInfo_ID, SettingInfo_Value from SystemSettingInfo where SettingInfo_Name=@n", new[] { new MySqlParameter("@n", n) }).Tables[0].Rows;
+            da.SystemSettinginfo("1", "新增歌曲加载");
+            Assert.Equal("1", rows("新增歌曲加载")[0][1].ToString());
+            da.SystemSettinginfo("0", "新增歌曲加载");
+            Assert.Equal("0", rows("新增歌曲加载")[0][1].ToString());
+            DataBaseCommon.Int.ExecuteSql("delete from SystemSettingInfo where SettingInfo_Name=@n", new[] { new MySqlParameter("@n", "测试设置") });
+            int next = Convert.ToInt32(DataBaseCommon.Int.Query("select max(SettingInfo_ID)+1 from SystemSettingInfo").Tables[0].Rows[0][0]);
+            da.SystemSettinginfo("x", "测试设置");
+            Assert.Equal(new object[] { next, "x" }, rows("测试设置")[0].ItemArray);
+            DataBaseCommon.Int.ExecuteSql("delete from SystemSettingInfo where SettingInfo_Name=@n", new[] { new MySqlParameter("@n", "测试设置") });
+        }
+
+        /// <summary>推送下载的本地歌曲 (点播次数最多者) 在 MySQL 上可查; 云端歌曲表此时为空</summary>
+        [Fact]
+        public void PushMusic_LocalTopSongsQueryRunsOnMysql()
+        {
+            Assert.Empty(new MusicAccess().GetLoacPushMusic(5));
+        }
+
+        /// <summary>点播盒 (EndPoint.LinuxMuiscAPI) 不可达时加歌星与加歌报失败</summary>
+        [Fact]
+        public void LinuxMedia_BoxUnreachable_AddsReportFailure()
+        {
+            string api = EndPoint.LinuxMuiscAPI;
+            var lm = new LinuxMediaAccess();
+            var singer = new Singer { Singer_Id = 10003, Singer_Name = "测试歌星" };
+            try
+            {
+                EndPoint.LinuxMuiscAPI = "http://127.0.0.1:1";
+                Assert.Equal(0, lm.addactors(singer));
+                Assert.Equal(0, lm.addmedias(new Music { Music_No = 7000009, Music_Caption = "歌" }, new List<Singer> { singer }, 1, "/tmp/7000009.ts"));
+                Assert.Equal(0, lm.addmedias(new Music { Music_No = 7000009, Music_Caption = "歌" }, null, 1, "/tmp/7000009.ts"));
+            }
+            finally
+            {
+                EndPoint.LinuxMuiscAPI = api;
+            }
         }
 
         [Fact]
