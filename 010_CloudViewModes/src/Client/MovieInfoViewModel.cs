@@ -53,11 +53,6 @@ namespace Cloud.ViewModes.Client
         #endregion
 
         /// <summary>
-        /// 选项列表
-        /// </summary>
-        List<MovieInfo> MovieInfoList;
-
-        /// <summary>
         /// File servers of the main group. MovieListBool(ph, zp, MovieID) checks files against
         /// these only.
         /// </summary>
@@ -607,7 +602,7 @@ namespace Cloud.ViewModes.Client
             try
             {
                 // Every call fetches the page for the current label and PageIndex.
-                MovieInfoList = MusicStateList.Ins.GetPageMovieList(PageSize, PageIndex, out PageCount, movieState);
+                List<MovieInfo> MovieInfoList = MusicStateList.Ins.GetPageMovieList(PageSize, PageIndex, out PageCount, movieState);
                 if (PageIndex == 1)
                 {
                     this.PageCount = PageCount;
